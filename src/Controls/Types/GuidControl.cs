@@ -1,0 +1,51 @@
+namespace Opsive.Shared.Editor.UIElements.Controls.Types
+{
+    using System;
+    using UnityEngine.UIElements;
+
+    /// <summary>
+    /// PropertyField control for Guid.
+    /// </summary>
+    [ControlType(typeof(Guid))]
+    public class GuidControl : TypeControlBase
+    {
+        // Display the label as a typical Inspector. Derived controls can change this to false to use the more compact element label.
+        public override bool UseLabel => true;
+
+        /// <summary>
+        /// Returns the control used to display the Guid.
+        /// </summary>
+        /// <param name="input">The input used to display the control.</param>
+        /// <returns>The control used to display the Guid.</returns>
+        protected override VisualElement GetControl(TypeControlInput input)
+        {
+            // A Guid is shown as text, and the text is passed to OnChangeEvent unparsed, so the
+            // owner must parse or reject it.
+            var textField = new TextField();
+            textField.value = ((Guid)input.Value).ToString();
+            if (input.Field != null) {
+                System.Action<object> onBindingUpdateEvent = ((object newValue) => {
+                    // A bound Guid is shown in its default hyphenated ToString format and set
+                    // silently to avoid calling the owner.
+                    textField.SetValueWithoutNotify(((Guid)newValue).ToString());
+                });
+                // Register for transition changes (dragging and dropping, selecting element) in the Inspector.
+                textField.RegisterCallback<AttachToPanelEvent>((evt) => {
+                    BindingUpdater.AddBinding(input.Field, input.ArrayIndex, input.Target, onBindingUpdateEvent);
+                });
+                textField.RegisterCallback<DetachFromPanelEvent>((evt) => {
+                    BindingUpdater.RemoveBinding(onBindingUpdateEvent);
+                });
+            }
+            textField.RegisterValueChangedCallback((evt) => {
+                // If the owner rejects the text, for example when it is not a valid Guid, the
+                // previous text is restored.
+                if (!input.OnChangeEvent.Invoke(evt.newValue)) {
+                    textField.SetValueWithoutNotify(evt.previousValue);
+                }
+                evt.StopPropagation();
+            });
+            return textField;
+        }
+    }
+}
