@@ -1,6 +1,7 @@
 using Opsive.Shared.Editor.Utility;
 using UnityEditor;
 using UnityEngine.UIElements;
+using EditorUtility = Opsive.Shared.Editor.Utility.EditorUtility;
 
 namespace Opsive.Shared.Editor.UIElements
 {
