@@ -21,7 +21,7 @@ namespace UnityEditor
             var builder = new StringBuilder();
             for (int i = 0; i < name.Length; ++i) {
                 var c = name[i];
-                if (i > 0 && char.IsUpper(c) && (char.IsLower(name[i - 1]) || (i + 1 < name.Length && char.IsLower(name[i + 1]) && char.IsUpper(name[i - 1])))) {
+                if (i > 0 && char.IsUpper(c) && (char.IsLower(name[i - 1]) || char.IsDigit(name[i - 1]) || (i + 1 < name.Length && char.IsLower(name[i + 1]) && char.IsUpper(name[i - 1])))) {
                     builder.Append(' ');
                 } else if (i > 0 && char.IsDigit(c) && !char.IsDigit(name[i - 1])) {
                     builder.Append(' ');
