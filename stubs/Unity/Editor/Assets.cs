@@ -122,6 +122,14 @@ namespace UnityEditor
             GuidToPath[Guid.NewGuid().ToString("N")] = path;
         }
 
+        public static bool DeleteAsset(string path)
+        {
+            var guid = AssetPathToGUID(path);
+            if (!s_Created.Remove(path)) { return false; }
+            GuidToPath.Remove(guid);
+            return true;
+        }
+
         public static string GenerateUniqueAssetPath(string path)
         {
             var directory = Path.GetDirectoryName(path)?.Replace('\\', '/');
