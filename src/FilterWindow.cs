@@ -167,12 +167,12 @@ namespace Opsive.Shared.Editor.UIElements
             m_LoadComplete = false;
             // The tree is built once immediately with a callback that reports the background load.
             // A null thread means everything was available synchronously, so loading is already
-            // complete; a live thread means the UI polls every 10 ms until the thread ends and
-            // then rebuilds the tree.
+            // complete; a started thread means the UI polls every 10 ms until the thread ends and
+            // then rebuilds the tree (also when the thread has already ended by now).
             m_Tree = FilterWindowProvider.GetTree(baseTypes, filterType, propertiesObject, title, thread => {
                 if (thread == null) {
                     m_LoadComplete = true;
-                } else if (thread.IsAlive) {
+                } else {
                     rootVisualElement.schedule.Execute(() => {
                         if (thread.IsAlive) {
                             // Thread has not completed. Update the UI.

@@ -344,8 +344,10 @@ namespace Opsive.Shared.Editor.UIElements
             }
 
             // Before the first layout pass the height is 0, so no visible range can be computed.
-            // The GeometryChangedEvent handler calls Refresh again once layout exists.
+            // The GeometryChangedEvent handler calls Refresh again once layout exists. A scroll view
+            // that ClearList collapsed to 0 is released so that the layout gives it room again.
             if (m_ScrollView.layout.height == 0) {
+                m_ScrollView.style.height = new StyleLength(StyleKeyword.Auto);
                 return;
             }
 

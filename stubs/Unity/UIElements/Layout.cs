@@ -52,8 +52,10 @@ namespace UnityEngine.UIElements
             var now = NowMs;
             foreach (var item in s_Items.ToArray()) {
                 if (!item.isActive || item.element.panel == null || now < item.NextRun) { continue; }
+                // The stop condition is read before the run: an item whose condition holds runs this last time.
+                var stop = item.Interval <= 0 || (item.StopCondition != null && item.StopCondition());
                 item.Run(now);
-                if (item.Interval <= 0 || (item.StopCondition != null && item.StopCondition())) { s_Items.Remove(item); }
+                if (stop) { s_Items.Remove(item); }
             }
         }
     }
