@@ -87,6 +87,20 @@ namespace Opsive.Shared.Editor.Tests
         }
 
         [Fact]
+        public void RowsReturnedToThePoolAreReused()
+        {
+            var items = new List<string> { "A", "B", "C" };
+            var list = Create(items);
+            var rows = list.ListItems.ToList();
+
+            list.Refresh(new List<string>());
+            list.Refresh(items);
+            Frames(2);
+            Assert.Equal(rows.OrderBy(r => r.GetHashCode()), list.ListItems.OrderBy(r => r.GetHashCode()));
+            Assert.Equal(items, Rows(list));
+        }
+
+        [Fact]
         public void ClicksAndArrowKeysSelectAndHeaderClickDeselects()
         {
             var list = Create(m_Items);
