@@ -342,7 +342,6 @@ namespace Opsive.Shared.Editor.Tests
             var root = Inspect(settings);
             Frames(1, 0.05f);
 
-            settings.Lives = 0;
             settings.Speed = 9;
             EditorHost.ChangePlayMode(PlayModeStateChange.EnteredPlayMode);
             Frames(1, 0.001f);
