@@ -105,8 +105,6 @@ namespace UnityEditor
 
         public void ShowAuxWindow() { Show(); }
 
-        public void ShowUtility() { Show(); }
-
         public void ShowAsDropDown(Rect buttonRect, Vector2 windowSize)
         {
             m_Position = new Rect(buttonRect.x, buttonRect.yMax, windowSize.x, windowSize.y);
@@ -137,7 +135,6 @@ namespace UnityEditor
         public static event Action<PlayModeStateChange> playModeStateChanged;
 
         public static bool isPlayingOrWillChangePlaymode => false;
-        public static bool isPlaying => false;
 
         /// <summary>Invokes the static method marked [MenuItem(path)] in the loaded assemblies.</summary>
         public static bool ExecuteMenuItem(string menuItemPath)

@@ -63,7 +63,6 @@ namespace UnityEditor
         public string propertyPath { get; }
         public string name { get; }
         public string displayName { get; }
-        public string tooltip => string.Empty;
 
         internal SerializedProperty(SerializedObject serializedObject, string propertyPath, string name, Type type)
         {
@@ -167,13 +166,9 @@ namespace UnityEditor
     {
         private static readonly Dictionary<string, object> s_Values = new Dictionary<string, object>();
 
-        public static bool HasKey(string key) { return s_Values.ContainsKey(key); }
         public static void DeleteKey(string key) { s_Values.Remove(key); }
-        public static void DeleteAll() { s_Values.Clear(); }
         public static bool GetBool(string key, bool defaultValue = false) { return s_Values.TryGetValue(key, out var value) && value is bool b ? b : defaultValue; }
         public static void SetBool(string key, bool value) { s_Values[key] = value; }
-        public static int GetInt(string key, int defaultValue = 0) { return s_Values.TryGetValue(key, out var value) && value is int i ? i : defaultValue; }
-        public static void SetInt(string key, int value) { s_Values[key] = value; }
         public static string GetString(string key, string defaultValue = "") { return s_Values.TryGetValue(key, out var value) && value is string s ? s : defaultValue; }
         public static void SetString(string key, string value) { s_Values[key] = value; }
     }

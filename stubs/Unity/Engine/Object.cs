@@ -128,8 +128,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) { Application.Report(message, LogType.Log); }
-        public static void LogWarning(object message) { Application.Report(message, LogType.Warning); }
         public static void LogError(object message) { Application.Report(message, LogType.Error); }
     }
 

@@ -125,8 +125,6 @@ namespace UnityEngine.UIElements
             HierarchyAdd(checkmark);
             this.AddManipulator(new Clickable(() => value = !value));
         }
-
-        public string text { get => label; set => label = value; }
     }
 
     public abstract class TextInputBaseField<TValueType> : BaseField<TValueType>
@@ -364,7 +362,6 @@ namespace UnityEngine.UIElements
         public float fixedItemHeight { get; set; } = 22;
         public SelectionType selectionType { get; set; }
         public int selectedIndex { get; set; } = -1;
-        public int scrolledToIndex { get; private set; }
 
         public ListView() { AddToClassList("unity-list-view"); }
 
@@ -380,7 +377,7 @@ namespace UnityEngine.UIElements
             }
         }
 
-        public void ScrollToItem(int index) { scrolledToIndex = index; }
+        public void ScrollToItem(int index) { }
         public void ClearSelection() { selectedIndex = -1; }
     }
 

@@ -97,9 +97,7 @@ namespace UnityEngine.UIElements
         }
     }
 
-    public interface IChangeEvent { }
-
-    public class ChangeEvent<T> : EventBase<ChangeEvent<T>>, IChangeEvent
+    public class ChangeEvent<T> : EventBase<ChangeEvent<T>>
     {
         public T previousValue { get; protected set; }
         public T newValue { get; protected set; }
@@ -164,7 +162,7 @@ namespace UnityEngine.UIElements
             }
         }
 
-        /// <summary>Invokes the callbacks of the phase; returns false when propagation was stopped.</summary>
+        /// <summary>Invokes the callbacks registered for the event type and the phase.</summary>
         public void Invoke(EventBase evt, TrickleDown phase)
         {
             var type = evt.GetType();

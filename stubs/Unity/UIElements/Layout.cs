@@ -121,7 +121,7 @@ namespace UnityEngine.UIElements
                 root.style.height = panel.rect.height;
                 Measure(root, panel.rect.width, panel.rect.height);
                 root.m_Layout.x = root.m_Layout.y = 0;
-                Place(root, new Vector2(panel.rect.x, panel.rect.y) * 0);
+                Place(root, Vector2.zero);
                 ClampScrollViews(elements);
 
                 var changed = new List<VisualElement>();

@@ -81,8 +81,6 @@ namespace UnityEngine.UIElements
             schedule = new Scheduler(this);
         }
 
-        public VisualElement this[int index] => ElementAt(index);
-
         public void Add(VisualElement child)
         {
             if (contentContainer != this) { contentContainer.Add(child); return; }
@@ -180,7 +178,6 @@ namespace UnityEngine.UIElements
         public void AddToClassList(string className) { if (!m_ClassList.Contains(className)) { m_ClassList.Add(className); } }
         public void RemoveFromClassList(string className) { m_ClassList.Remove(className); }
         public bool ClassListContains(string cls) { return m_ClassList.Contains(cls); }
-        public void EnableInClassList(string className, bool enable) { if (enable) { AddToClassList(className); } else { RemoveFromClassList(className); } }
         public IEnumerable<string> GetClasses() { return m_ClassList.ToArray(); }
 
         public void SetEnabled(bool value) { m_EnabledSelf = value; }
@@ -189,7 +186,6 @@ namespace UnityEngine.UIElements
 
         public bool ContainsPoint(Vector2 localPoint) { return new Rect(0, 0, m_Layout.width, m_Layout.height).Contains(localPoint); }
         public Vector2 WorldToLocal(Vector2 p) { return p - m_WorldBound.position; }
-        public Vector2 LocalToWorld(Vector2 p) { return p + m_WorldBound.position; }
 
         public void RegisterCallback<TEventType>(EventCallback<TEventType> callback, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown) where TEventType : EventBase<TEventType>, new()
         {
@@ -281,13 +277,6 @@ namespace UnityEngine.UIElements
             previous?.SendEvent(FocusOutEvent.GetPooled());
             element.SendEvent(FocusInEvent.GetPooled());
         }
-
-        public void Blur()
-        {
-            if (s_Focused != this) { return; }
-            s_Focused = null;
-            ((VisualElement)this).SendEvent(FocusOutEvent.GetPooled());
-        }
     }
 
     public abstract class CallbackEventHandler : IEventHandler { }
@@ -324,8 +313,6 @@ namespace UnityEngine.UIElements
 
         public void ForEach(Action<T> funcCall) { foreach (var element in ToList()) { funcCall(element); } }
     }
-
-    public static class UQueryExtensions { }
 
     public class BindableElement : VisualElement
     {
