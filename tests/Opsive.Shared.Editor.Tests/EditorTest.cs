@@ -39,6 +39,15 @@ namespace Opsive.Shared.Editor.Tests
 
         protected static void Frames(int count = 1, float seconds = 0.02f) { EditorHost.RunFrames(count, seconds); }
 
+        /// <summary>Runs frames until the filter window's background load has completed.</summary>
+        protected static void WaitForLoad(FilterWindow window)
+        {
+            for (int i = 0; window != null && i < 500 && !window.LoadComplete; ++i) {
+                System.Threading.Thread.Sleep(5);
+                Frames();
+            }
+        }
+
         protected static List<T> All<T>(VisualElement root) where T : VisualElement { return root.Query<T>().ToList(); }
 
         protected static void Key(VisualElement element, KeyCode keyCode) { element.SendEvent(KeyDownEvent.GetPooled('\0', keyCode, EventModifiers.None)); }

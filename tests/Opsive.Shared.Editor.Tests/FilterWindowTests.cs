@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Opsive.Shared.Editor.UIElements;
 using Opsive.Shared.Utility;
 using UnityEditor;
@@ -45,10 +44,7 @@ namespace Opsive.Shared.Editor.Tests
             FilterWindow.ShowFilterWindow(m_Source, new SearchWindowContext(new Vector2(400, 100)), baseTypes, filterType, "Title", collection, null,
                 (obj, baseType, position) => m_Picked.Add(obj), onValidateType, propertiesObject, () => m_NoSelection++);
             var window = EditorWindow.focusedWindow as FilterWindow;
-            for (int i = 0; window != null && i < 500 && !window.LoadComplete; ++i) {
-                Thread.Sleep(5);
-                Frames();
-            }
+            WaitForLoad(window);
             Frames(8);
             return window;
         }

@@ -70,7 +70,7 @@ namespace Opsive.Shared.Editor.Tests
 
             ClickButton(window, "+");
             var picker = (FilterWindow)EditorWindow.focusedWindow;
-            for (int i = 0; i < 500 && !picker.LoadComplete; ++i) { System.Threading.Thread.Sleep(5); Frames(); }
+            WaitForLoad(picker);
             picker.rootVisualElement.Q<ToolbarSearchField>().value = "Circle";
             EditorHost.Click(picker.rootVisualElement.Q<ListView>().ElementAt(0));
             Frames(2);
