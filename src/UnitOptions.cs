@@ -102,9 +102,7 @@ namespace Opsive.Shared.Editor.UIElements
             foreach (var options in GetAdditionalUnitOptions()) {
                 AddTypes(types, options.AvailableTypes);
             }
-            AddTypes(types, GetList(c_AddedTypesKey).ToArray());
-            var removed = GetList(c_RemovedTypesKey);
-            types.RemoveAll(t => removed.Contains(t.FullName));
+            ApplyChanges(types, c_AddedTypesKey, c_RemovedTypesKey);
             types.AddRange(GetAllTypes().Where(t => typeof(UnityEngine.Object).IsAssignableFrom(t)));
             return types.Distinct().ToArray();
         }
@@ -122,9 +120,7 @@ namespace Opsive.Shared.Editor.UIElements
             foreach (var options in GetAdditionalUnitOptions()) {
                 AddTypes(types, options.FavoriteTypes);
             }
-            AddTypes(types, GetList(c_AddedFavoritesKey).ToArray());
-            var removed = GetList(c_RemovedFavoritesKey);
-            types.RemoveAll(t => removed.Contains(t.FullName));
+            ApplyChanges(types, c_AddedFavoritesKey, c_RemovedFavoritesKey);
             return types.Distinct().ToArray();
         }
 
@@ -196,6 +192,16 @@ namespace Opsive.Shared.Editor.UIElements
                     types.Add(type);
                 }
             }
+        }
+
+        /// <summary>
+        /// Adds the types kept under the added key and removes the types kept under the removed key.
+        /// </summary>
+        private static void ApplyChanges(List<Type> types, string addedKey, string removedKey)
+        {
+            AddTypes(types, GetList(addedKey).ToArray());
+            var removed = GetList(removedKey);
+            types.RemoveAll(t => removed.Contains(t.FullName));
         }
 
         private static Type[] GetTypes(Assembly assembly)
