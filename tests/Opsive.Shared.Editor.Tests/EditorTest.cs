@@ -55,6 +55,7 @@ namespace Opsive.Shared.Editor.Tests
         public virtual void Dispose()
         {
             Application.logMessageReceived -= OnLog;
+            if (Application.isPlaying) { EditorHost.ChangePlayMode(PlayModeStateChange.EnteredEditMode); }
             foreach (var window in EditorWindow.openWindows.ToArray()) { window.Close(); }
             UnitOptions.RestoreToDefaults();
         }

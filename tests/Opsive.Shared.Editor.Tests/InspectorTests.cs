@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using Emit = System.Reflection.Emit;
 using Opsive.Shared.Editor.UIElements;
 using Opsive.Shared.Editor.UIElements.Controls;
 using Opsive.Shared.Utility;
@@ -132,6 +135,15 @@ namespace Opsive.Shared.Editor.Tests
             Assert.Equal(2, settings.Speed);
             Assert.Equal(new[] { "Speed", "Title" }, Labels(root));
             Assert.Equal(2f, root.Q<FloatField>().value);
+
+            // While playing the elements are left as they are.
+            var field = root.Q<FloatField>();
+            field.value = 5;
+            EditorHost.ChangePlayMode(PlayModeStateChange.EnteredPlayMode);
+            Undo.PerformUndo();
+            Frames();
+            Assert.Equal(2, settings.Speed);
+            Assert.Same(field, root.Q<FloatField>());
         }
 
         [Fact]
@@ -333,6 +345,37 @@ namespace Opsive.Shared.Editor.Tests
             settings.Title = "Later";
             Frames(2, 0.05f);
             Assert.Equal("Outside", title.value);
+        }
+
+        private static readonly Settings s_LateSettings = ScriptableObject.CreateInstance<Settings>();
+        private static readonly List<object> s_LateUpdates = new List<object>();
+
+        /// <summary>Called by the [InitializeOnLoadMethod] of an assembly loaded after the first frame.</summary>
+        public static void StartLateBinding()
+        {
+            BindingUpdater.AddBinding(typeof(Settings).GetField("m_Title", BindingFlags.Instance | BindingFlags.NonPublic), -1, s_LateSettings, s_LateUpdates.Add);
+        }
+
+        [Fact]
+        public void AnAssemblyLoadedAfterTheFirstFrameStartsItsBindings()
+        {
+            var builder = new Emit.PersistedAssemblyBuilder(new AssemblyName("LateEditorCode"), typeof(object).Assembly);
+            var type = builder.DefineDynamicModule("LateEditorCode").DefineType("LateStart", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
+            var method = type.DefineMethod("Initialize", MethodAttributes.Private | MethodAttributes.Static);
+            method.SetCustomAttribute(new Emit.CustomAttributeBuilder(typeof(InitializeOnLoadMethodAttribute).GetConstructor(Type.EmptyTypes), new object[0]));
+            var il = method.GetILGenerator();
+            il.Emit(Emit.OpCodes.Call, typeof(InspectorTests).GetMethod(nameof(StartLateBinding)));
+            il.Emit(Emit.OpCodes.Ret);
+            type.CreateType();
+            var stream = new MemoryStream();
+            builder.Save(stream);
+            Assembly.Load(stream.ToArray());
+
+            Frames();
+            s_LateSettings.Title = "Late";
+            Frames(1, 0.05f);
+            BindingUpdater.RemoveBinding(s_LateUpdates.Add);
+            Assert.Equal(new object[] { "Late" }, s_LateUpdates);
         }
 
         [Fact]

@@ -195,12 +195,19 @@ namespace Opsive.Shared.Editor.Tests
         }
 
         [Fact]
-        public void IconsComeFromFolderEnumUnitsFileOrDefault()
+        public void IconsComeFromThumbnailScriptFolderEnumUnitsFileOrDefault()
         {
             Assert.Equal("Folder", UnitIcons.GetIcon(null).name);
             Assert.Equal("Enum", UnitIcons.GetIcon(typeof(Kind)).name);
+            Assert.Equal("Texture2D", UnitIcons.GetIcon(typeof(Texture2D)).name);
             Assert.Equal("Default", UnitIcons.GetIcon(typeof(Settings)).name);
             Assert.Equal("Default", UnitIcons.GetIcon(new Square()).name);
+            AssetDatabase.CreateAsset(new MonoScript(), "Assets/Settings.cs");
+            try {
+                Assert.Equal("Settings.cs", UnitIcons.GetIcon(ScriptableObject.CreateInstance<Settings>()).name);
+            } finally {
+                AssetDatabase.DeleteAsset("Assets/Settings.cs");
+            }
 
             var folder = Path.Combine(AppContext.BaseDirectory, AssetDatabase.GUIDToAssetPath("be67f8518a941b142afa835057491866"));
             var file = Path.Combine(folder, typeof(Triangle).FullName + ".png");

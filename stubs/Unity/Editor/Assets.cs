@@ -146,13 +146,17 @@ namespace UnityEditor
 
         public static void Refresh() { refreshCount++; }
 
-        public static Texture GetCachedIcon(string path) { return null; }
+        /// <summary>A blank placeholder named after the file for a path the asset database holds, else null.</summary>
+        public static Texture GetCachedIcon(string path) { return GuidToPath.ContainsValue(path) ? new Texture2D(Path.GetFileName(path)) : null; }
     }
 
     public static class AssetPreview
     {
-        /// <summary>There are no built-in icons in the stand-in.</summary>
-        public static Texture2D GetMiniTypeThumbnail(Type type) { return null; }
+        /// <summary>The engine's own Object types have a built-in icon: a blank placeholder named after the type. Other types have none.</summary>
+        public static Texture2D GetMiniTypeThumbnail(Type type)
+        {
+            return type.Assembly == typeof(Object).Assembly && typeof(Object).IsAssignableFrom(type) ? new Texture2D(type.Name) : null;
+        }
     }
 
     public static class EditorUtility

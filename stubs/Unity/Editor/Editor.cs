@@ -156,20 +156,21 @@ namespace UnityEditor
 
     /// <summary>
     /// Stand-in host: EditorHost.RunFrame plays one editor frame. It advances the clock, runs the
-    /// [InitializeOnLoadMethod] methods once, then the delay calls, update, scheduled items, IMGUI handlers and the layout.
+    /// [InitializeOnLoadMethod] methods of each newly loaded assembly once, then the delay calls, update, scheduled items, IMGUI handlers and the layout.
     /// </summary>
     public static class EditorHost
     {
-        private static bool s_Initialized;
+        private static readonly HashSet<Assembly> s_Initialized = new HashSet<Assembly>();
         private static Type[] s_Types;
         private static int s_AssemblyCount;
 
         public static void RunFrame(float seconds = 0.02f)
         {
             Time.realtimeSinceStartup += seconds;
-            if (!s_Initialized) {
-                s_Initialized = true;
-                foreach (var type in AllTypes()) {
+            // Each loaded assembly's [InitializeOnLoadMethod] methods run once, on the first frame after it is loaded.
+            foreach (var assemblyTypes in AllTypes().GroupBy(t => t.Assembly)) {
+                if (!s_Initialized.Add(assemblyTypes.Key)) { continue; }
+                foreach (var type in assemblyTypes) {
                     foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
                         if (method.GetCustomAttribute<InitializeOnLoadMethodAttribute>() != null) { method.Invoke(null, null); }
                     }
@@ -189,8 +190,12 @@ namespace UnityEditor
             for (int i = 0; i < count; ++i) { RunFrame(seconds); }
         }
 
-        /// <summary>Raises playModeStateChanged as the editor does when entering or leaving play mode.</summary>
-        public static void ChangePlayMode(PlayModeStateChange state) { EditorApplication.RaisePlayModeStateChanged(state); }
+        /// <summary>Raises playModeStateChanged as the editor does when entering or leaving play mode; the editor plays from entering play mode until leaving it.</summary>
+        public static void ChangePlayMode(PlayModeStateChange state)
+        {
+            Application.isPlaying = state == PlayModeStateChange.EnteredPlayMode || state == PlayModeStateChange.ExitingPlayMode;
+            EditorApplication.RaisePlayModeStateChanged(state);
+        }
 
         /// <summary>Sends a left mouse down and up at the centre of the element, as a click.</summary>
         public static void Click(VisualElement element, int button = 0)

@@ -137,7 +137,7 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
 
-        public static bool isPlaying => false;
+        public static bool isPlaying { get; internal set; }
         public static string unityVersion => "2022.3.0f1";
 
         internal static void Report(object message, LogType type)
