@@ -89,6 +89,8 @@ namespace Opsive.Shared.Editor.Tests
 
             Assert.Equal((42, 0u, (byte)255, (short)32767, (ushort)0, 1L << 40), (m_Target.Int, m_Target.UInt, m_Target.Byte, m_Target.Short, m_Target.UShort, m_Target.Long));
             Assert.Equal(255, Control<IntegerField>("Byte").value);
+            Control<IntegerField>("U Int").value = 16777217;
+            Assert.Equal(16777217u, m_Target.UInt);
         }
 
         [Fact]
@@ -100,10 +102,20 @@ namespace Opsive.Shared.Editor.Tests
             Control<TextField>("Text").value = "b";
             Control<Toggle>("Flag").value = true;
             Control<Vector3Field>("Vector 3").value = new Vector3(1, 2, 3);
+            Control<Vector4Field>("Vector 4").value = new Vector4(9, 8, 7, 6);
+            Control<Vector4Field>("Rotation").value = new Vector4(0, 0, 1, 0);
+            var matrixElements = All<FloatField>(All<Foldout>(m_Root).First(f => f.text == "Matrix"));
+            matrixElements[1].value = 3;
 
-            Assert.Equal(new object[] { 1, 2, "a", false, Vector3.zero }, new object[] { Control<IntegerField>("Int").value, Control<IntegerField>("U Int").value,
-                Control<TextField>("Text").value, Control<Toggle>("Flag").value, Control<Vector3Field>("Vector 3").value });
+            Assert.Equal(new object[] { 1, 2, "a", false, Vector3.zero, new Vector4(), new Vector4(0, 0, 0, 1), 0f }, new object[] { Control<IntegerField>("Int").value,
+                Control<IntegerField>("U Int").value, Control<TextField>("Text").value, Control<Toggle>("Flag").value, Control<Vector3Field>("Vector 3").value,
+                Control<Vector4Field>("Vector 4").value, Control<Vector4Field>("Rotation").value, matrixElements[1].value });
             Assert.Equal((1, 2u, "a"), (m_Target.Int, m_Target.UInt, m_Target.Text));
+
+            // The refused matrix element is not kept for the next accepted edit.
+            m_Validate = null;
+            matrixElements[2].value = 4;
+            Assert.Equal((0f, 4f), (m_Target.Matrix[1], m_Target.Matrix[2]));
         }
 
         [Fact]
@@ -196,11 +208,16 @@ namespace Opsive.Shared.Editor.Tests
             Assert.NotNull(m_Root.Q<IMGUIContainer>());
             Assert.Equal(Guid.Empty.ToString(), Control<TextField>("Id").value);
 
+            var id = new Guid("22222222-2222-2222-2222-222222222222");
+            Control<TextField>("Id").value = id.ToString();
+            Assert.Equal(id, m_Target.Id);
+
             object received = null;
-            m_Validate = (field, value) => { received = value; return false; };
+            m_Validate = (field, value) => { received = value; return true; };
             Control<TextField>("Id").value = "not a guid";
-            Assert.Equal("not a guid", received);
-            Assert.Equal(Guid.Empty.ToString(), Control<TextField>("Id").value);
+            Assert.Null(received);
+            Assert.Equal(id.ToString(), Control<TextField>("Id").value);
+            Assert.Equal(id, m_Target.Id);
         }
 
         [Fact]
@@ -293,9 +310,15 @@ namespace Opsive.Shared.Editor.Tests
             m_Target.Layer = 0;
             m_Target.MinMax = new MinMaxFloat(4, 6);
             m_Target.Colors = Palette.Green;
+            m_Target.Matrix = new Matrix4x4();
+            Frames(1, 0.05f);
+            All<FloatField>(All<Foldout>(m_Root).First(f => f.text == "Matrix"))[0].value = -1;
+            m_Target.UInt = 3000000000;
             Frames(1, 0.05f);
 
-            Assert.Equal(7, Control<IntegerField>("U Int").value);
+            Assert.Equal(int.MaxValue, Control<IntegerField>("U Int").value);
+            Assert.Equal(-1, m_Target.Matrix[0]);
+            Assert.Equal(0, m_Target.Matrix[5]);
             Assert.Equal(new Vector4(1, 0, 0, 0), Control<Vector4Field>("Rotation").value);
             Assert.Equal("Default", Control<PopupField<string>>("Layer").value);
             Assert.Equal(new Vector2(4, 6), All<LabelControl>(m_Root).First(c => c.Label?.text == "Min Max").Q<MinMaxSlider>().value);

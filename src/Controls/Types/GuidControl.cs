@@ -19,8 +19,7 @@ namespace Opsive.Shared.Editor.UIElements.Controls.Types
         /// <returns>The control used to display the Guid.</returns>
         protected override VisualElement GetControl(TypeControlInput input)
         {
-            // A Guid is shown as text, and the text is passed to OnChangeEvent unparsed, so the
-            // owner must parse or reject it.
+            // A Guid is shown as text, and the text is parsed before it is passed to OnChangeEvent.
             var textField = new TextField();
             textField.value = ((Guid)input.Value).ToString();
             if (input.Field != null) {
@@ -38,9 +37,9 @@ namespace Opsive.Shared.Editor.UIElements.Controls.Types
                 });
             }
             textField.RegisterValueChangedCallback((evt) => {
-                // If the owner rejects the text, for example when it is not a valid Guid, the
-                // previous text is restored.
-                if (!input.OnChangeEvent.Invoke(evt.newValue)) {
+                // If the text is not a valid Guid, or the owner rejects the Guid, the previous text
+                // is restored.
+                if (!Guid.TryParse(evt.newValue, out var guid) || !input.OnChangeEvent.Invoke(guid)) {
                     textField.SetValueWithoutNotify(evt.previousValue);
                 }
                 evt.StopPropagation();

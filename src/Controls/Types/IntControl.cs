@@ -26,9 +26,9 @@ namespace Opsive.Shared.Editor.UIElements.Controls.Types
             var intField = new IntegerField();
 
             if (input.Field != null) {
-                // Convert.ToInt32 accepts every mapped integer type, but a uint above int.MaxValue
-                // throws here instead of being clamped as on the initial draw.
-                Action<object> onBindingUpdateEvent = (newValue) => intField.SetValueWithoutNotify(Convert.ToInt32(newValue));
+                // Convert.ToInt64 accepts every mapped integer type, and a uint above int.MaxValue
+                // is clamped as on the initial draw.
+                Action<object> onBindingUpdateEvent = (newValue) => intField.SetValueWithoutNotify((int)Math.Min(Convert.ToInt64(newValue), int.MaxValue));
                 // The binding is only registered while the field is on a panel, so a detached
                 // field is never refreshed and the callback can be removed by reference.
                 intField.RegisterCallback<AttachToPanelEvent>(c => {
@@ -68,7 +68,7 @@ namespace Opsive.Shared.Editor.UIElements.Controls.Types
                     if (input.Type == typeof(uint)) {
                         // Negative input clamps to 0, e.g. -5 becomes 0; the clamped value is
                         // written back so the field shows what was stored.
-                        var newValue = Convert.ToUInt32(Mathf.Clamp(c.newValue, 0, uint.MaxValue));
+                        var newValue = Convert.ToUInt32(Math.Max(c.newValue, 0));
                         if (!input.OnChangeEvent(newValue)) {
                             intField.SetValueWithoutNotify(c.previousValue);
                         } else {

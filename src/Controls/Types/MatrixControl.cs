@@ -40,8 +40,11 @@ namespace Opsive.Shared.Editor.UIElements.Controls.Types
                 elementVE.RegisterValueChangedCallback(c =>
                 {
                     matrix[elementIndex] = c.newValue;
-                    // The callback result is ignored, so a rejected element edit is not reverted.
-                    input.OnChangeEvent(matrix);
+                    // A rejected element edit is reverted in the copy and in the field.
+                    if (!input.OnChangeEvent(matrix)) {
+                        matrix[elementIndex] = c.previousValue;
+                        elementVE.SetValueWithoutNotify(c.previousValue);
+                    }
                     c.StopPropagation();
                 });
                 elements[i] = elementVE;
@@ -51,9 +54,10 @@ namespace Opsive.Shared.Editor.UIElements.Controls.Types
             if (input.Field != null) {
                 System.Action<object> onBindingUpdateEvent = (newValue) =>
                 {
-                    var updatedMatrix = (Matrix4x4)newValue;
+                    // The copy follows the bound value so the next edit starts from the shown values.
+                    matrix = (Matrix4x4)newValue;
                     for (int i = 0; i < 16; ++i) {
-                        elements[i].SetValueWithoutNotify(updatedMatrix[i]);
+                        elements[i].SetValueWithoutNotify(matrix[i]);
                     }
                 };
                 // The binding is attached to the foldout so all 16 fields share one registration.

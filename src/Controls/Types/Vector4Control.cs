@@ -46,7 +46,9 @@ namespace Opsive.Shared.Editor.UIElements.Controls.Types
                 // afterwards, so the handler is not reached.
                 controlField.value = (Vector4)input.Value;
                 controlField.RegisterCallback<ChangeEvent<Vector4>>(evt => {
-                    input.OnChangeEvent(evt.newValue);
+                    if (!input.OnChangeEvent(evt.newValue)) {
+                        controlField.SetValueWithoutNotify(evt.previousValue);
+                    }
                     evt.StopPropagation();
                 });
             } else {
@@ -55,7 +57,9 @@ namespace Opsive.Shared.Editor.UIElements.Controls.Types
                 // The edited components are copied straight into the quaternion in x, y, z, w
                 // order; no normalization is done.
                 controlField.RegisterCallback<ChangeEvent<Vector4>>(evt => {
-                    input.OnChangeEvent(new Quaternion(evt.newValue.x, evt.newValue.y, evt.newValue.z, evt.newValue.w));
+                    if (!input.OnChangeEvent(new Quaternion(evt.newValue.x, evt.newValue.y, evt.newValue.z, evt.newValue.w))) {
+                        controlField.SetValueWithoutNotify(evt.previousValue);
+                    }
                     evt.StopPropagation();
                 });
             }
