@@ -441,8 +441,14 @@ namespace Opsive.Shared.Editor.UIElements
             sizeField.isDelayed = true;
             sizeField.value = list.Count;
             Action<object> onBindingUpdateEvent = newValue => {
-                // A null collection in the data is shown as size 0.
-                sizeField.value = newValue == null ? 0 : ((IList)newValue).Count;
+                // A collection set or resized in code replaces the one that the callbacks change,
+                // and its size and rows are shown. A null collection in the data is shown as size 0.
+                if (newValue == list && list.Count == sizeField.value) {
+                    return;
+                }
+                list = newValue as IList ?? ResizeList(list, input.FieldType, elementType, 0);
+                sizeField.SetValueWithoutNotify(list.Count);
+                AddListElements(input, list, elementType, foldout, sizeField);
             };
             // Bindings live only while the field is attached to a panel. This stops detached
             // inspectors from receiving updates and stops the binding list from growing.
@@ -510,20 +516,26 @@ namespace Opsive.Shared.Editor.UIElements
                 });
             }
 
+            // The rows report a changed copy of the list, which replaces the list that the size field
+            // and drag and drop change.
+            var onChangeEvent = input.OnChangeEvent;
+            input.OnChangeEvent = changedList => {
+                list = (IList)changedList;
+                onChangeEvent?.Invoke(changedList);
+            };
             AddListElements(input, list, elementType, foldout, sizeField);
 
             // AddListElements will be called whenever the inspector window is modified.
             sizeField.RegisterValueChangedCallback(c => {
-                // Negative sizes are reset to 0 without firing another change, so nothing is
-                // resized or reported.
+                // Negative sizes are reset to 0 without firing another change, and the collection
+                // is emptied as for a size of 0.
                 if (c.newValue < 0) {
                     sizeField.SetValueWithoutNotify(0);
-                    return;
                 }
 
                 // The list is reassigned because ResizeList never changes the existing collection
                 // in place.
-                list = ResizeList(list, input.FieldType, elementType, c.newValue);
+                list = ResizeList(list, input.FieldType, elementType, Math.Max(c.newValue, 0));
                 // The parent receives the new collection instance, which replaces the field value.
                 input.OnChangeEvent(list);
                 input.OnResizeEvent?.Invoke();
@@ -555,6 +567,14 @@ namespace Opsive.Shared.Editor.UIElements
                 // A per-iteration copy of the index for the closure. Capturing i directly would
                 // make every callback write to the final value of i.
                 var elementIndex = i;
+                // An element edit is validated and reported as a copy of the list holding the new
+                // value, so a refused edit leaves the list as it was and the parent records the
+                // list for undo before it changes.
+                Func<object, IList> withElement = changedValue => {
+                    var changedList = ResizeList(list, input.FieldType, elementType, list.Count);
+                    changedList[elementIndex] = changedValue;
+                    return changedList;
+                };
                 // Each element reuses the parent field, so attribute and type controls see the
                 // collection's field together with the ArrayIndex.
                 AddField(new InspectorInput {
@@ -571,14 +591,14 @@ namespace Opsive.Shared.Editor.UIElements
                     Container = input.Container,
                     OnAddElement = (element, field) => foldout.Add(element),
                     OnChangeEvent = changedValue => {
-                        // The element's new value is stored in the shared list and the whole list
-                        // is reported upward, since the field holds the collection rather than the
-                        // element.
-                        list[elementIndex] = changedValue;
-                        // The collection has been modified. Notify the parent of the changes.
+                        // The whole list is reported upward, since the field holds the collection
+                        // rather than the element. The copy becomes the list that the rows change.
+                        list = withElement(changedValue);
                         input.OnChangeEvent(list);
                     },
-                    OnValidateChange = input.OnValidateChange,
+                    // The list's own field is validated with the list; the fields of a nested
+                    // element with their own values.
+                    OnValidateChange = input.OnValidateChange == null ? null : (field, changedValue) => input.OnValidateChange(field, field == input.Field ? withElement(changedValue) : changedValue),
                     SearchBaseTypes = input.SearchBaseTypes,
                     OnResizeEvent = input.OnResizeEvent,
                     IgnoredFieldNames = input.IgnoredFieldNames,

@@ -203,7 +203,10 @@ namespace Opsive.Shared.Editor.UIElements
             var foldout = new UnityEngine.UIElements.Foldout();
             foldout.text = title;
             for (int i = 0; i < propertyNames.Count; ++i) {
-                foldout.Add(GetPropertyField(propertyNames[i]));
+                // A name without a property has its error logged and is left out.
+                if (PropertyFromName(propertyNames[i]) != null) {
+                    foldout.Add(GetPropertyField(propertyNames[i]));
+                }
             }
             if (container != null) {
                 container.Add(foldout);

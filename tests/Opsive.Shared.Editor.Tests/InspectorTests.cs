@@ -113,12 +113,13 @@ namespace Opsive.Shared.Editor.Tests
             var container = new VisualElement();
             var excluded = new List<string> { "Lives" };
 
-            var foldout = editor.PropertiesFoldout(container, "Movement", excluded, new[] { "m_Speed", "m_Title" });
+            var foldout = editor.PropertiesFoldout(container, "Movement", excluded, new[] { "m_Speed", "m_Nope", "m_Title" });
 
             Assert.Same(foldout, container.ElementAt(0));
             Assert.Equal("Movement", foldout.text);
             Assert.Equal(new[] { "Speed", "Title" }, All<PropertyField>(foldout).Select(p => p.name));
-            Assert.Equal(new[] { "Lives", "m_Speed", "m_Title" }, excluded);
+            Assert.Equal(new[] { "Lives", "m_Speed", "m_Nope", "m_Title" }, excluded);
+            Assert.Equal(new[] { "Unable to find property m_Nope." }, Errors);
         }
 
         [Fact]
@@ -190,8 +191,54 @@ namespace Opsive.Shared.Editor.Tests
 
             size.value = -1;
             Assert.Equal(0, size.value);
-            Assert.Equal(new[] { 4 }, collections.Numbers);
-            Assert.Equal(2, changes);
+            Assert.Empty(collections.Numbers);
+            Assert.Empty(All<LabelControl>(numbersFoldout));
+            Assert.Equal(3, changes);
+        }
+
+        private static IntegerField Element(VisualElement foldout, int index)
+        {
+            return All<LabelControl>(foldout).First(c => c.Label.text == "Element " + index).Control.Q<IntegerField>();
+        }
+
+        [Fact]
+        public void ListElementEditsAreValidatedAndRecordedAsTheWholeList()
+        {
+            var collections = ScriptableObject.CreateInstance<Collections>();
+            var container = new VisualElement();
+            FieldInspectorView.AddFields(collections, collections, MemberVisibility.Public, container, null, null, (field, value) => !(value is int[] numbers) || !numbers.Contains(666));
+            Show(container);
+            var numbersFoldout = All<Foldout>(container).First(f => f.text == "Numbers");
+
+            Element(numbersFoldout, 1).value = 77;
+            Assert.Equal(new[] { 4, 77 }, collections.Numbers);
+            Undo.PerformUndo();
+            Assert.Equal(new[] { 4, 5 }, collections.Numbers);
+
+            Frames(1, 0.05f);
+            Element(numbersFoldout, 0).value = 666;
+            Assert.Equal(new[] { 4, 5 }, collections.Numbers);
+            Assert.Equal((4, 5), (Element(numbersFoldout, 0).value, Element(numbersFoldout, 1).value));
+        }
+
+        [Fact]
+        public void AListReplacedInCodeIsKeptAndShown()
+        {
+            var collections = ScriptableObject.CreateInstance<Collections>();
+            var container = new VisualElement();
+            FieldInspectorView.AddFields(collections, collections, MemberVisibility.Public, container, null);
+            Show(container);
+            var numbersFoldout = All<Foldout>(container).First(f => f.text == "Numbers");
+            Element(numbersFoldout, 1).value = 77;
+            Frames(1, 0.05f);
+
+            collections.Numbers = new[] { 1, 2, 3, 4, 5 };
+            Frames(1, 0.05f);
+            Assert.Equal(new[] { 1, 2, 3, 4, 5 }, collections.Numbers);
+            Assert.Equal(5, numbersFoldout.Q<IntegerField>().value);
+
+            Element(numbersFoldout, 4).value = 50;
+            Assert.Equal(new[] { 1, 2, 3, 4, 50 }, collections.Numbers);
         }
 
         [Fact]
