@@ -30,7 +30,7 @@ namespace Opsive.Shared.Editor.UIElements
         public float ElementHeightBuffer { get => m_ElementHeightBuffer; set => m_ElementHeightBuffer = value; }
         public Button AddButton { get => m_ReorderableList.AddButton; }
         public Button RemoveButton { get => m_ReorderableList.RemoveButton; }
-        public IList ItemsSource { get => m_ReorderableList.ItemsSource; set => m_ReorderableList.Refresh(value); }
+        public IList ItemsSource { get => m_ReorderableList.ItemsSource; set => Refresh(value); }
         public List<ReorderableList.ListItem> ListItems { get => m_ReorderableList.ListItems; }
         public int TopIndex { get => m_ReorderableList.TopIndex; }
         public bool HighlightSelectedItem { get => m_ReorderableList.HighlightSelectedItem; set => m_ReorderableList.HighlightSelectedItem = value; }
@@ -92,7 +92,7 @@ namespace Opsive.Shared.Editor.UIElements
                  // Moves the dragged item and the rest of its group together, walking from the far
                  // end when moving down so earlier moves do not shift later ones; with a group
                  // count of 2 and a move from 1 to 5, the heights at 3, 2 and 1 go to 5, 4 and 3.
-                 var count = m_ReorderableList.ReorderCallbacks.InvokeGetGroupCount(startIndex, 0);
+                 var count = m_ReorderableList.DragGroupCount;
                  var offsetIndex = 0;
                  for (int i = 0; i <= count; ++i)
                  {

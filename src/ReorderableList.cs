@@ -66,6 +66,11 @@ namespace Opsive.Shared.Editor.UIElements
         /// its layout checks.
         /// </summary>
         private float m_VerticalScrollerValue = 0;
+        /// <summary>
+        /// The number of items after the dragged item that move with it, asked for once when a
+        /// drag starts.
+        /// </summary>
+        private int m_DragGroupCount;
 
         // UI and logic accessors
         public ScrollView ScrollView { get { return m_ScrollView; } }
@@ -114,6 +119,7 @@ namespace Opsive.Shared.Editor.UIElements
         public float VerticalScrollerValue { get { return m_ScrollView.verticalScroller.value; } set { m_VerticalScrollerValue = value; } }
         public Action<int,int> OnReorder { get { return m_OnReorder; } }
         public ReorderableListReorderCallbacks ReorderCallbacks { get { return m_ReorderCallbacks; } set { m_ReorderCallbacks = value; } }
+        public int DragGroupCount { get { return m_DragGroupCount; } internal set { m_DragGroupCount = value; } }
 
         /// <summary>
         /// Instantiate the ReorderableList element using the provided {itemsSource, makeItem, bindItem, header, onSelection, onAdd, onRemove, onReorder} parameters.

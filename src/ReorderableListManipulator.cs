@@ -87,11 +87,12 @@ namespace Opsive.Shared.Editor.UIElements
             // visible index.
             m_ReorderableList.SelectedIndex = m_StartIndex + m_ReorderableList.TopIndex;
             m_ReorderableList.ReorderCallbacks.InvokeOnMouseDown(m_StartIndex);
+            // The group of the dragged item is asked for once, by its index in the source, and
+            // kept until the drop, since the rows and the source move during the drag.
+            int groupCount = m_ReorderableList.DragGroupCount = m_ReorderableList.ReorderCallbacks.InvokeGetGroupCount(m_StartIndex + m_ReorderableList.TopIndex);
 
             if (m_ReorderableList.HighlightHoveredItem) { 
                 m_ListItem.SetDragged(true);
-                    
-                int groupCount = m_ReorderableList.ReorderCallbacks.InvokeGetGroupCount(m_ActiveItemIndex);
                         
                 // The loop starts at 1 because the dragged item itself was flagged above; the
                 // bound check stops groups that run past the end of the list.
@@ -176,7 +177,7 @@ namespace Opsive.Shared.Editor.UIElements
             }
 
             int groupCountInAscOrder = 0;
-            int groupCount = m_ReorderableList.ReorderCallbacks.InvokeGetGroupCount(m_ActiveItemIndex);
+            int groupCount = m_ReorderableList.DragGroupCount;
 
             for (int i = 0; i <= groupCount; i++) {
                 // When moving down, the group is moved from its last item backwards, and when
@@ -220,9 +221,10 @@ namespace Opsive.Shared.Editor.UIElements
                 return 0;
             }
 
-            // With canOverflow, dragging past the bottom returns Count, one past the last index,
-            // which means after the last item.
-            if (canOverflow && activeElement.yMax > m_ReorderableList.contentRect.yMax) {
+            // With canOverflow, dragging to the bottom of the scroll content returns Count, one past
+            // the last index, which means after the last item.
+            var contentYMax = m_ReorderableList.ScrollView.contentContainer.layout.yMax;
+            if (canOverflow && activeElement.yMax >= contentYMax) {
                 return m_ReorderableList.ListItems.Count;
             }
 
@@ -234,13 +236,13 @@ namespace Opsive.Shared.Editor.UIElements
                 }
             }
 
-            int groupCount = m_ReorderableList.ReorderCallbacks.InvokeGetGroupCount(m_ActiveItemIndex);
+            int groupCount = m_ReorderableList.DragGroupCount;
 
             // Moving down scans from the bottom and skips the dragged item's own group, so the
             // item never targets a slot inside its group.
             for (int i = m_ReorderableList.ListItems.Count - 1; i > m_ActiveItemIndex + groupCount; i--) {
                 if (activeElement.yMax > m_ReorderableList.ListItems[i].layout.y) {
-                    return (canOverflow || activeElement.yMax > m_ReorderableList.contentRect.yMax) ? i : i - 1;
+                    return (canOverflow || activeElement.yMax >= contentYMax) ? i : i - 1;
                 }
             }
 
@@ -292,9 +294,7 @@ namespace Opsive.Shared.Editor.UIElements
                 m_ReorderableList.DropBar.style.display = DisplayStyle.None;
             }
 
-            // The group count is asked for at hoverIndex here, not at the start index as during
-            // the drag.
-            var groupCount = m_ReorderableList.ReorderCallbacks.InvokeGetGroupCount(hoverIndex);
+            var groupCount = m_ReorderableList.DragGroupCount;
 
             if (m_ReorderableList.HighlightHoveredItem) {
                 m_ListItem.SetDragged(false);
@@ -306,6 +306,7 @@ namespace Opsive.Shared.Editor.UIElements
                 }
             }
 
+            var reordered = false;
             if (m_ReorderableList.ReorderCallbacks.InvokeCanReorder(m_ActiveItemIndex, GetHoverIndex(true), true)) {
                 // moves the elements
                 int delta = hoverIndex - m_StartIndex;
@@ -335,8 +336,7 @@ namespace Opsive.Shared.Editor.UIElements
 
                     m_ReorderableList.OnReorder?.Invoke(fromIndex, toIndex);
 
-                    // Rebuilds the visible items from the reordered data.
-                    m_ReorderableList.Refresh();
+                    reordered = true;
                 }
             }
 
@@ -358,6 +358,12 @@ namespace Opsive.Shared.Editor.UIElements
                 }
             }
             
+            // Rebuilds the visible items from the reordered data. It runs after the snap above, so
+            // every row is laid out with the height of its new item.
+            if (reordered) {
+                m_ReorderableList.Refresh();
+            }
+
             // Release comes last; any earlier return above leaves the capture untouched.
             MouseCaptureController.ReleaseMouse(target);
         }

@@ -27,7 +27,7 @@ namespace Opsive.Shared.Editor.Tests
         private static List<string> Rows(ReorderableList list) { return list.ListItems.Select(row => ((Label)row.ItemContents.ElementAt(0)).text).ToList(); }
 
         /// <summary>Drags the handle down in steps with a frame after each move, as a user's mouse would, then releases it.</summary>
-        private static void Drag(VisualElement handle, float distance, int steps = 4)
+        internal static void Drag(VisualElement handle, float distance, int steps = 4)
         {
             var position = handle.worldBound.center;
             handle.SendEvent(MouseDownEvent.GetPooled(position));
@@ -143,6 +143,21 @@ namespace Opsive.Shared.Editor.Tests
         }
 
         [Fact]
+        public void DraggingPastTheLastRowDropsIntoTheLastSlotWithAndWithoutTheKnob()
+        {
+            foreach (var knob in new[] { true, false }) {
+                var items = new List<string> { "A", "B", "C", "D", "E" };
+                m_Reorders.Clear();
+                var list = Create(items);
+                list.ShowReorderKnob = knob;
+                Drag(knob ? list.ListItems[0].Q("knob") : list.ListItems[0], 300);
+
+                Assert.Equal(new[] { "B", "C", "D", "E", "A" }, items);
+                Assert.Equal((0, 4), Assert.Single(m_Reorders));
+            }
+        }
+
+        [Fact]
         public void WithoutReorderingTheSourceOnlyTheCallbackRuns()
         {
             var list = Create(m_Items);
@@ -188,6 +203,14 @@ namespace Opsive.Shared.Editor.Tests
             Assert.Single(m_Reorders);
             Assert.True(m_Items.IndexOf("Item 0") > 0);
             Assert.Equal(m_Items.IndexOf("Item 0") + 1, m_Items.IndexOf("Item 1"));
+
+            // A group whose size depends on the dragged item moves together as well.
+            var items = new List<string> { "H1", "c1", "X", "Y", "Z", "W" };
+            list.Refresh(items);
+            Frames(2);
+            list.ReorderCallbacks = new ReorderableListReorderCallbacks(getGroupCount: index => items[index] == "H1" ? 1 : 0);
+            Drag(list.ListItems[0].Q("knob"), 50);
+            Assert.Equal(new[] { "X", "Y", "H1", "c1", "Z", "W" }, items);
         }
     }
 
@@ -222,6 +245,30 @@ namespace Opsive.Shared.Editor.Tests
             EditorHost.Click(list.AddButton);
             Frames(3);
             Assert.Equal(new float[] { 30, 40, 50 }, heights());
+        }
+
+        [Fact]
+        public void AGroupDropAndANewSourceKeepTheRowsStackedByTheirMeasuredHeights()
+        {
+            var items = new List<int> { 4, 5, 1, 2 };
+            var list = new DynamicReorderableList(null, null, items, (c, i) => c.Add(new Label()), (c, i) => { }, null, null, null, null, (from, to) => { }, (i, element) => {
+                var block = new VisualElement();
+                block.style.height = items[i] * 18;
+                element.Add(block);
+            });
+            list.ReorderCallbacks = new ReorderableListReorderCallbacks(getGroupCount: index => items[index] == 4 ? 1 : 0);
+            Show(list, 300, 600);
+            Frames(3);
+            Func<float[]> tops = () => list.ListItems.Select(row => row.layout.y).ToArray();
+
+            ReorderableListTests.Drag(list.ListItems[0].Q("knob"), 120);
+            Assert.Equal(new[] { 1, 2, 4, 5 }, items);
+            Assert.Equal(new float[] { 0, 18, 54, 126 }, tops());
+
+            items = new List<int> { 3, 1, 2, 1, 5 };
+            list.ItemsSource = items;
+            Frames(3);
+            Assert.Equal(new float[] { 0, 54, 72, 108, 126 }, tops());
         }
 
         [Fact]
