@@ -292,11 +292,12 @@ namespace Opsive.Shared.Editor.UIElements
 
                         Type matchingBaseType = null;
                         if (baseTypes != null && m_SelectedObject != null) {
-                            // A selected object may be a Type itself or an instance, so the type
-                            // to compare against the base types is taken accordingly.
-                            var selectedObjectType = m_SelectedObject is Type ? m_SelectedObject as Type : m_SelectedObject.GetType();
+                            // The singular object is the one that is wrapped. It may be a Type
+                            // itself or an instance, so the type to compare against the base types
+                            // is taken accordingly.
+                            var selectedObjectType = m_SingularSelectedObject is Type ? m_SingularSelectedObject as Type : m_SingularSelectedObject.GetType();
                             for (int i = 0; i < baseTypes.Length; ++i) {
-                                if (selectedObjectType.IsAssignableFrom(baseTypes[i])) {
+                                if (baseTypes[i].IsAssignableFrom(selectedObjectType)) {
                                     matchingBaseType = baseTypes[i];
                                     break;
                                 }
@@ -877,7 +878,7 @@ namespace Opsive.Shared.Editor.UIElements
 
                 // The spinner shows only while loading is unfinished and the list depends on the
                 // background load, meaning all types, properties, or the codebase category.
-                m_ActivityIndicatorImage.style.display = (!m_FilterWindow.LoadComplete && (m_FilterWindow.m_FilterType == FilterType.AllTypes || m_FilterWindow.m_FilterType == FilterType.AllNonUnityObjectTypes || m_FilterWindow.m_FilterType == FilterType.Properties || title.Equals(FilterWindowProvider.CodebasePrefix))) ? DisplayStyle.Flex : DisplayStyle.None;
+                m_ActivityIndicatorImage.style.display = (!m_FilterWindow.LoadComplete && (m_FilterWindow.m_FilterType == FilterType.AllTypes || m_FilterWindow.m_FilterType == FilterType.AllNonUnityObjectTypes || m_FilterWindow.m_FilterType == FilterType.Properties || title.Equals(FilterWindowProvider.CodebasePrefix.Trim('.')))) ? DisplayStyle.Flex : DisplayStyle.None;
             }
 
             public void UpdateActivityIndicator()

@@ -220,7 +220,7 @@ namespace Opsive.Shared.Editor.UIElements
                                 if (parameters != null) {
                                     for (int k = 0; k < parameters.Length; ++k) {
                                         // Ref and out parameters are currently not supported through the type system.
-                                        if (parameters[k].IsIn || parameters[k].IsOut) {
+                                        if (parameters[k].ParameterType.IsByRef) {
                                             validMethod = false;
                                             break;
                                         }

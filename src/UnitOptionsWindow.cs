@@ -128,17 +128,17 @@ namespace Opsive.Shared.Editor.UIElements
             ReorderableList assemblyReorderableList = null;
             DisplayHeader(0, () =>
             {
-                // Restoring resets both assemblies and types, yet only the assembly list is
-                // reloaded here; m_AvailableTypes keeps its old contents until it is retrieved
-                // again.
+                // Restoring resets both assemblies and types: the assembly list is reloaded here,
+                // and the cached types are dropped so the Types tab retrieves them again.
                 UnitOptions.RestoreToDefaults();
                 m_RefreshAssetDatabase = true;
+                m_AvailableTypes = null;
                 m_AvailableAssemblies = UnitOptions.GetAvailableAssemblies();
                 Array.Sort(m_AvailableAssemblies, m_AssemblyComparer);
                 assemblyReorderableList.Refresh(m_AvailableAssemblies);
             });
             // The cached array survives tab switches, so the list is only fetched on first
-            // display.
+            // display or after a restore.
             if (m_AvailableAssemblies == null) {
                 m_AvailableAssemblies = UnitOptions.GetAvailableAssemblies();
                 // GetAvailableAssemblies may return null, and sorting is skipped in that case.
@@ -232,10 +232,13 @@ namespace Opsive.Shared.Editor.UIElements
             {
                 UnitOptions.RestoreToDefaults();
                 m_RefreshAssetDatabase = true;
+                // The cached assemblies are dropped so the Assemblies tab retrieves them again.
+                m_AvailableAssemblies = null;
                 RetrieveAvailableTypes();
                 typeReorderableList.Refresh(m_AvailableTypes);
             });
-            // Fetched only once per window; the types cached here are reused when switching tabs.
+            // Fetched on first display or after a restore; the types cached here are reused when
+            // switching tabs.
             if (m_AvailableTypes == null) {
                 RetrieveAvailableTypes();
             }

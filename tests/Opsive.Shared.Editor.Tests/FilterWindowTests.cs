@@ -23,13 +23,14 @@ namespace Opsive.Shared.Editor.Tests
     public class Dog : IAnimal { }
     public class Fern : IPlant { }
     [ReflectedType(typeof(Kind))] public interface IKindSource { }
-    public static class KindSource { public static Kind First(int index) => Kind.A; }
+    public static class KindSource { public static Kind First(int index) => Kind.A; public static Kind Swap(ref Kind other) => other; }
     public class Mover : MonoBehaviour { public float Speed { get; set; } public float Max { get; } public int Count { get; set; } }
     public class Tuning : ScriptableObject { public float Gain { get; set; } }
 
     public class FilterWindowTests : EditorTest
     {
         private readonly List<object> m_Picked = new List<object>();
+        private readonly List<Type> m_PickedBaseTypes = new List<Type>();
         private EditorWindow m_Source;
         private int m_NoSelection;
 
@@ -39,11 +40,15 @@ namespace Opsive.Shared.Editor.Tests
             FilterWindow.ClearCache();
         }
 
-        private FilterWindow Open(FilterWindow.FilterType filterType, Type[] baseTypes, bool collection = false, UnityEngine.Object propertiesObject = null, Func<Type, bool> onValidateType = null)
+        private FilterWindow Open(FilterWindow.FilterType filterType, Type[] baseTypes, bool collection = false, UnityEngine.Object propertiesObject = null, Func<Type, bool> onValidateType = null,
+                                  object selected = null, bool wait = true)
         {
-            FilterWindow.ShowFilterWindow(m_Source, new SearchWindowContext(new Vector2(400, 100)), baseTypes, filterType, "Title", collection, null,
-                (obj, baseType, position) => m_Picked.Add(obj), onValidateType, propertiesObject, () => m_NoSelection++);
+            FilterWindow.ShowFilterWindow(m_Source, new SearchWindowContext(new Vector2(400, 100)), baseTypes, filterType, "Title", collection, selected,
+                (obj, baseType, position) => { m_Picked.Add(obj); m_PickedBaseTypes.Add(baseType); }, onValidateType, propertiesObject, () => m_NoSelection++);
             var window = EditorWindow.focusedWindow as FilterWindow;
+            if (!wait) {
+                return window;
+            }
             WaitForLoad(window);
             Frames(8);
             return window;
@@ -116,6 +121,9 @@ namespace Opsive.Shared.Editor.Tests
             var window = Open(FilterWindow.FilterType.Class, new[] { typeof(IKindSource) });
             Assert.Equal("Codebase", Rows(window)[0]);
 
+            // A method with a by-reference parameter is left out.
+            window.rootVisualElement.Q<ToolbarSearchField>().value = "Swap";
+            Assert.Empty(Rows(window));
             window.rootVisualElement.Q<ToolbarSearchField>().value = "First";
             Assert.Equal(new[] { "First(index)" }, Rows(window).Select(r => r.Substring(0, r.IndexOf(')') + 1)));
             Key(SearchInput(window), KeyCode.DownArrow);
@@ -166,6 +174,12 @@ namespace Opsive.Shared.Editor.Tests
             EditorHost.Click(window.rootVisualElement.Query<Toggle>().ToList().First(t => t.label == "Array"));
             EditorHost.Click(Row(window, "Square "));
             Assert.Equal(typeof(Square[]), m_Picked[1]);
+
+            // Choosing another collection for the selected type calls back with the base type of a row pick.
+            window = Open(FilterWindow.FilterType.Class, new[] { typeof(IShape) }, true, selected: typeof(Square[]));
+            EditorHost.Click(window.rootVisualElement.Query<Toggle>().ToList().First(t => t.label == "List"));
+            Assert.Equal(typeof(List<Square>), m_Picked[2]);
+            Assert.Equal(new[] { typeof(IShape), typeof(IShape), typeof(IShape) }, m_PickedBaseTypes);
         }
 
         [Fact]
@@ -181,6 +195,21 @@ namespace Opsive.Shared.Editor.Tests
             Frames(30);
             Assert.Contains("System", Rows(window));
             Assert.Contains("UnityEngine", Rows(window));
+        }
+
+        [Fact]
+        public void TheCodebaseFolderShowsTheActivityIndicatorUntilTheLoadCompletes()
+        {
+            var window = Open(FilterWindow.FilterType.AvailableTypes, new[] { typeof(Square) }, wait: false);
+            Func<bool> indicatorShown = () => EditorHost.Print(window.rootVisualElement).Split('\n').Any(line => line.Contains("[ActivityIndicator]") && !line.Contains("[hidden]"));
+            Assert.False(indicatorShown());
+            Key(SearchInput(window), KeyCode.DownArrow);
+            Key(SearchInput(window), KeyCode.RightArrow);
+            Assert.True(indicatorShown());
+
+            WaitForLoad(window);
+            Frames(30);
+            Assert.False(indicatorShown());
         }
 
         [Fact]

@@ -407,7 +407,7 @@ namespace Opsive.Shared.Editor.Tests
         public void AnAssemblyLoadedAfterTheFirstFrameStartsItsBindings()
         {
             var builder = new Emit.PersistedAssemblyBuilder(new AssemblyName("LateEditorCode"), typeof(object).Assembly);
-            var type = builder.DefineDynamicModule("LateEditorCode").DefineType("LateStart", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
+            var type = builder.DefineDynamicModule("LateEditorCode").DefineType("LateStart", TypeAttributes.Abstract | TypeAttributes.Sealed);
             var method = type.DefineMethod("Initialize", MethodAttributes.Private | MethodAttributes.Static);
             method.SetCustomAttribute(new Emit.CustomAttributeBuilder(typeof(InitializeOnLoadMethodAttribute).GetConstructor(Type.EmptyTypes), new object[0]));
             var il = method.GetILGenerator();

@@ -104,6 +104,22 @@ namespace Opsive.Shared.Editor.Tests
             ClickButton(window, "Restore to Defaults");
             Assert.Equal(defaults, Rows(window));
             Assert.Equal(defaults.Count, UnitOptions.GetAvailableAssemblies().Length);
+
+            // A restore on one tab shows the defaults on the other as well.
+            ClickButton(window, "+");
+            Assert.True(GenericMenu.shown.Pick("System.Collections"));
+            ClickButton(window, "Types");
+            ClickButton(window, "Restore to Defaults");
+            ClickButton(window, "Assemblies");
+            Assert.Equal(defaults, Rows(window));
+
+            ClickButton(window, "Types");
+            EditorHost.Click(All<ReorderableList.ListItem>(window.rootVisualElement).First(r => r.ItemContents.Q<Label>().text == "float"));
+            ClickButton(window, "-");
+            ClickButton(window, "Assemblies");
+            ClickButton(window, "Restore to Defaults");
+            ClickButton(window, "Types");
+            Assert.Contains("float", Rows(window));
         }
 
         [Fact]
