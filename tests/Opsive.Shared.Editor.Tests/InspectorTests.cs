@@ -53,6 +53,18 @@ namespace Opsive.Shared.Editor.Tests
         public Node Root;
     }
 
+    /// <summary>Started by the [InitializeOnLoadMethod] of an assembly loaded after the first frame.</summary>
+    public static class LateBinding
+    {
+        public static readonly Settings Settings = ScriptableObject.CreateInstance<Settings>();
+        public static readonly List<object> Updates = new List<object>();
+
+        public static void Start()
+        {
+            BindingUpdater.AddBinding(typeof(Settings).GetField("m_Title", BindingFlags.Instance | BindingFlags.NonPublic), -1, Settings, Updates.Add);
+        }
+    }
+
     public class InspectorTests : EditorTest
     {
         private static VisualElement Inspect(ScriptableObject obj)
@@ -394,15 +406,6 @@ namespace Opsive.Shared.Editor.Tests
             Assert.Equal("Outside", title.value);
         }
 
-        private static readonly Settings s_LateSettings = ScriptableObject.CreateInstance<Settings>();
-        private static readonly List<object> s_LateUpdates = new List<object>();
-
-        /// <summary>Called by the [InitializeOnLoadMethod] of an assembly loaded after the first frame.</summary>
-        public static void StartLateBinding()
-        {
-            BindingUpdater.AddBinding(typeof(Settings).GetField("m_Title", BindingFlags.Instance | BindingFlags.NonPublic), -1, s_LateSettings, s_LateUpdates.Add);
-        }
-
         [Fact]
         public void AnAssemblyLoadedAfterTheFirstFrameStartsItsBindings()
         {
@@ -411,7 +414,7 @@ namespace Opsive.Shared.Editor.Tests
             var method = type.DefineMethod("Initialize", MethodAttributes.Private | MethodAttributes.Static);
             method.SetCustomAttribute(new Emit.CustomAttributeBuilder(typeof(InitializeOnLoadMethodAttribute).GetConstructor(Type.EmptyTypes), new object[0]));
             var il = method.GetILGenerator();
-            il.Emit(Emit.OpCodes.Call, typeof(InspectorTests).GetMethod(nameof(StartLateBinding)));
+            il.Emit(Emit.OpCodes.Call, typeof(LateBinding).GetMethod(nameof(LateBinding.Start)));
             il.Emit(Emit.OpCodes.Ret);
             type.CreateType();
             var stream = new MemoryStream();
@@ -419,10 +422,10 @@ namespace Opsive.Shared.Editor.Tests
             Assembly.Load(stream.ToArray());
 
             Frames();
-            s_LateSettings.Title = "Late";
+            LateBinding.Settings.Title = "Late";
             Frames(1, 0.05f);
-            BindingUpdater.RemoveBinding(s_LateUpdates.Add);
-            Assert.Equal(new object[] { "Late" }, s_LateUpdates);
+            BindingUpdater.RemoveBinding(LateBinding.Updates.Add);
+            Assert.Equal(new object[] { "Late" }, LateBinding.Updates);
         }
 
         [Fact]
