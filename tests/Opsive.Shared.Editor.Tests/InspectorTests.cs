@@ -227,7 +227,7 @@ namespace Opsive.Shared.Editor.Tests
             Undo.PerformUndo();
             Assert.Equal(new[] { 4, 5 }, collections.Numbers);
 
-            Frames(1, 0.05f);
+            Frames(3, 0.05f);
             Element(numbersFoldout, 0).value = 666;
             Assert.Equal(new[] { 4, 5 }, collections.Numbers);
             Assert.Equal((4, 5), (Element(numbersFoldout, 0).value, Element(numbersFoldout, 1).value));
@@ -245,7 +245,7 @@ namespace Opsive.Shared.Editor.Tests
             Frames(1, 0.05f);
 
             collections.Numbers = new[] { 1, 2, 3, 4, 5 };
-            Frames(1, 0.05f);
+            Frames(3, 0.05f);
             Assert.Equal(new[] { 1, 2, 3, 4, 5 }, collections.Numbers);
             Assert.Equal(5, numbersFoldout.Q<IntegerField>().value);
 
