@@ -596,9 +596,9 @@ namespace Opsive.Shared.Editor.UIElements
                         list = withElement(changedValue);
                         input.OnChangeEvent(list);
                     },
-                    // The list's own field is validated with the list; the fields of a nested
-                    // element with their own values.
-                    OnValidateChange = input.OnValidateChange == null ? null : (field, changedValue) => input.OnValidateChange(field, field == input.Field ? withElement(changedValue) : changedValue),
+                    // The element's value is validated, and for the list's own field the list that
+                    // holds it too; the fields of a nested element with their own values only.
+                    OnValidateChange = input.OnValidateChange == null ? null : (field, changedValue) => input.OnValidateChange(field, changedValue) && (field != input.Field || input.OnValidateChange(field, withElement(changedValue))),
                     SearchBaseTypes = input.SearchBaseTypes,
                     OnResizeEvent = input.OnResizeEvent,
                     IgnoredFieldNames = input.IgnoredFieldNames,

@@ -218,7 +218,7 @@ namespace Opsive.Shared.Editor.Tests
         {
             var collections = ScriptableObject.CreateInstance<Collections>();
             var container = new VisualElement();
-            FieldInspectorView.AddFields(collections, collections, MemberVisibility.Public, container, null, null, (field, value) => !(value is int[] numbers) || !numbers.Contains(666));
+            FieldInspectorView.AddFields(collections, collections, MemberVisibility.Public, container, null, null, (field, value) => !(value is int number && number < 0) && !(value is int[] numbers && numbers.Contains(666)));
             Show(container);
             var numbersFoldout = All<Foldout>(container).First(f => f.text == "Numbers");
 
@@ -231,6 +231,10 @@ namespace Opsive.Shared.Editor.Tests
             Element(numbersFoldout, 0).value = 666;
             Assert.Equal(new[] { 4, 5 }, collections.Numbers);
             Assert.Equal((4, 5), (Element(numbersFoldout, 0).value, Element(numbersFoldout, 1).value));
+
+            Element(numbersFoldout, 0).value = -5;
+            Assert.Equal(new[] { 4, 5 }, collections.Numbers);
+            Assert.Equal(4, Element(numbersFoldout, 0).value);
         }
 
         [Fact]
