@@ -257,9 +257,9 @@ namespace Opsive.Shared.Editor.UIElements
             }
 
             if (hoverIndex >= m_ReorderableList.ListItems.Count) {
-                // Keeps the bar just inside the bottom edge instead of drawing it past the end of
-                // the content.
-                return m_ReorderableList.contentRect.yMax - 4;
+                // Keeps the bar just inside the bottom edge of the scroll content instead of drawing
+                // it past the end of the rows.
+                return m_ReorderableList.ScrollView.contentContainer.layout.yMax - 4;
             }
 
             if(m_ActiveItemIndex == hoverIndex) {

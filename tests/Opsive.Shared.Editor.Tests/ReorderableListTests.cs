@@ -27,7 +27,7 @@ namespace Opsive.Shared.Editor.Tests
         private static List<string> Rows(ReorderableList list) { return list.ListItems.Select(row => ((Label)row.ItemContents.ElementAt(0)).text).ToList(); }
 
         /// <summary>Drags the handle down in steps with a frame after each move, as a user's mouse would, then releases it.</summary>
-        internal static void Drag(VisualElement handle, float distance, int steps = 4)
+        internal static void Drag(VisualElement handle, float distance, int steps = 4, Action moved = null)
         {
             var position = handle.worldBound.center;
             handle.SendEvent(MouseDownEvent.GetPooled(position));
@@ -35,6 +35,7 @@ namespace Opsive.Shared.Editor.Tests
                 position.y += distance / steps;
                 handle.SendEvent(MouseMoveEvent.GetPooled(position));
                 Frames();
+                moved?.Invoke();
             }
             handle.SendEvent(MouseUpEvent.GetPooled(position));
             Frames(2);
@@ -150,8 +151,11 @@ namespace Opsive.Shared.Editor.Tests
                 m_Reorders.Clear();
                 var list = Create(items);
                 list.ShowReorderKnob = knob;
-                Drag(knob ? list.ListItems[0].Q("knob") : list.ListItems[0], 300);
+                var rowsEnd = list.ListItems.Last().layout.yMax;
+                float? barTop = null;
+                Drag(knob ? list.ListItems[0].Q("knob") : list.ListItems[0], 300, 4, () => barTop = list.DropBar?.style.top.value.value);
 
+                Assert.Equal(knob ? (float?)null : rowsEnd - 4, barTop);
                 Assert.Equal(new[] { "B", "C", "D", "E", "A" }, items);
                 Assert.Equal((0, 4), Assert.Single(m_Reorders));
             }
