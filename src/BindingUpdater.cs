@@ -145,6 +145,11 @@ namespace Opsive.Shared.Editor.UIElements
                 // The initial value is read now so the first Update only fires the callback when
                 // something actually changes.
                 m_PreviousValue = m_Getter(m_Target);
+                // An element binding starts from the element, as Update compares it.
+                var elements = m_PreviousValue as IList;
+                if (m_ArrayIndex != -1 && elements != null && m_ArrayIndex < elements.Count) {
+                    m_PreviousValue = elements[m_ArrayIndex];
+                }
                 var collection = m_PreviousValue as ICollection;
                 if (collection != null) {
                     m_PreviousValueCount = collection.Count;
@@ -188,14 +193,15 @@ namespace Opsive.Shared.Editor.UIElements
                 try {
                     miDel = getterMethod.CreateDelegate(type);
                 } catch (Exception) {
-                    // The fallback rebuilds the method without the Ldfld for instance fields, so
-                    // the delegate returns the target itself rather than the field value.
+                    // The fallback rebuilds the method once more, reading the field value as the
+                    // first attempt does.
                     getterMethod = new DynamicMethod(methodName, field.FieldType, new Type[] { target.GetType() }, target.GetType(), true);
                     generator = getterMethod.GetILGenerator();
                     if (field.IsStatic) {
                         generator.Emit(OpCodes.Ldsfld, field);
                     } else {
                         generator.Emit(OpCodes.Ldarg_0);
+                        generator.Emit(OpCodes.Ldfld, field);
                     }
                     generator.Emit(OpCodes.Ret);
                     miDel = getterMethod.CreateDelegate(type);
@@ -261,6 +267,8 @@ namespace Opsive.Shared.Editor.UIElements
                 // If the value is different the UI needs to be updated.
                 if (!object.Equals(m_PreviousValue, value)) {
                     m_PreviousValue = value;
+                    var collection = value as ICollection;
+                    m_PreviousValueCount = collection != null ? collection.Count : -1;
                     m_OnBindingUpdateEvent(value);
                 } else {
                     // Even though the values have the same reference the collection count could have changed. Only update if a different value has been set.

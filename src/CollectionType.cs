@@ -55,9 +55,8 @@ namespace Opsive.Shared.Editor.UIElements
 
             var collectionType = GetCollectionType(obj);
             if (collectionType == Collection.Singular) {
-                // For a singular instance that is not a Type this returns null, not the instance's
-                // own type.
-                return obj as Type;
+                // A singular instance that is not a Type gives its own type.
+                return obj is Type ? (Type)obj : obj.GetType();
             }
 
             var type = obj is Type ? (Type)obj : obj.GetType();

@@ -79,10 +79,10 @@ namespace Opsive.Shared.Editor.UIElements
             {
                 if (makeItem != null) {
                     makeItem(parent, index);
-                    // The geometry callback is hooked on the first child of each row, so row size
-                    // changes trigger remeasuring.
-                    RegisterCallback<AttachToPanelEvent>((c) => { parent.ElementAt(0).RegisterCallback<GeometryChangedEvent>(OnElementGeometryChanged); });
-                    RegisterCallback<DetachFromPanelEvent>((c) => { parent.ElementAt(0).UnregisterCallback<GeometryChangedEvent>(OnElementGeometryChanged); });
+                    // The geometry callback is hooked on the first child of each row while the row
+                    // is attached, so row size changes trigger remeasuring.
+                    parent.RegisterCallback<AttachToPanelEvent>((c) => { parent.ElementAt(0).RegisterCallback<GeometryChangedEvent>(OnElementGeometryChanged); });
+                    parent.RegisterCallback<DetachFromPanelEvent>((c) => { parent.ElementAt(0).UnregisterCallback<GeometryChangedEvent>(OnElementGeometryChanged); });
                 }
             }, bindItem, header, (index) => {
                 // Row height is the cached measured height plus the buffer; this indexes the

@@ -636,9 +636,10 @@ namespace Opsive.Shared.Editor.UIElements
                 // The new element might not be null if the collection is a string.
                 var newElement = list[firstElementIndex];
                 // New slots get a fresh instance of the template's runtime type, so subclasses are
-                // preserved. Unity objects and strings are shared by reference instead. For
-                // example, growing [a, b] to 4 adds two new instances of b's type.
-                if (i >= list.Count && !typeof(Object).IsAssignableFrom(elementType) && !typeof(string).IsAssignableFrom(elementType)) {
+                // preserved. Unity objects and strings are shared by reference instead, and a null
+                // template leaves the new slots null. For example, growing [a, b] to 4 adds two
+                // new instances of b's type.
+                if (i >= list.Count && newElement != null && !typeof(Object).IsAssignableFrom(elementType) && !typeof(string).IsAssignableFrom(elementType)) {
                     newElement = Activator.CreateInstance(list[firstElementIndex].GetType(), true);
                 }
                 newArray.SetValue(newElement, i);

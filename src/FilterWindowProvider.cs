@@ -1,6 +1,7 @@
 using Opsive.Shared.Editor.Utility;
 using Opsive.Shared.Utility;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -361,7 +362,8 @@ namespace Opsive.Shared.Editor.UIElements
         }
 
         private static FilterWindowProvider s_Instance;
-        private Dictionary<string, Element[]> m_CachedTrees = new Dictionary<string, Element[]>();
+        // The reflection thread writes its tree while the main thread reads and clears the cache.
+        private ConcurrentDictionary<string, Element[]> m_CachedTrees = new ConcurrentDictionary<string, Element[]>();
 
         private static FilterWindowProvider Instance
         {
@@ -574,7 +576,7 @@ namespace Opsive.Shared.Editor.UIElements
             if (filterType != FilterWindow.FilterType.PropertiesObject || !(propertiesObject is GameObject)) {
                 // Cached before the thread starts, so a repeat call gets at least this first part
                 // of the tree.
-                m_CachedTrees.Add((title + baseTypes[0]).ToString() + baseTypes.Length.ToString() + (propertiesObject != null ? propertiesObject.GetHashCode() : 0), tree);
+                m_CachedTrees.TryAdd((title + baseTypes[0]).ToString() + baseTypes.Length.ToString() + (propertiesObject != null ? propertiesObject.GetHashCode() : 0), tree);
             }
 
             Thread reflectionThread = null;
@@ -662,6 +664,8 @@ namespace Opsive.Shared.Editor.UIElements
                 }
                 // Element is a struct, so this copy is written back at the end of the loop.
                 element.Index = i;
+                // The children are counted again below, also when a sorted tree is sorted again.
+                element.ChildCount = 0;
 
                 // The foldout needs the index of the parent.
                 var lastIndexSeperator = element.FullName.LastIndexOf(c_PathSeperatorChar);

@@ -24,7 +24,8 @@ namespace Opsive.Shared.Editor.UIElements
         /// <returns>The root VisualElement.</returns>
         public override VisualElement CreateInspectorGUI()
         {
-            // Paired with the removal in OnDestroy; every call adds one more handler.
+            // Paired with the removal in OnDestroy; a repeated call keeps a single handler.
+            Undo.undoRedoPerformed -= OnUndoRedo;
             Undo.undoRedoPerformed += OnUndoRedo;
 
             m_Container = new VisualElement();
@@ -226,8 +227,10 @@ namespace Opsive.Shared.Editor.UIElements
             }
 
             // Clearing before redrawing keeps a second copy of the elements from being appended.
+            // The new elements are bound as the delayed draw binds them.
             m_Container.Clear();
             DrawElements(m_Container);
+            m_Container.Bind(serializedObject);
         }
 
         /// <summary>

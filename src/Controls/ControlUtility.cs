@@ -123,12 +123,11 @@ namespace Opsive.Shared.Editor.UIElements.Controls
                 // Any interface with no registered control falls back to InterfaceControl.
                 return Activator.CreateInstance(typeof(InterfaceControl)) as TypeControlBase;
             }
-            // After the loop this is the last type that was checked; if the walk reached object or
-            // null, that is the type tested here.
-            if (type.IsGenericType && searchGenericType) {
+            // The original type is tested, not the last one that the walk reached.
+            if (currentType.IsGenericType && searchGenericType) {
                 // Retries with the open generic definition, e.g. List<int> becomes List<>, with
                 // generic and interface search turned off so it can't recurse again.
-                return FindTypeControl(type.GetGenericTypeDefinition(), searchBaseTypes, false, false);
+                return FindTypeControl(currentType.GetGenericTypeDefinition(), searchBaseTypes, false, false);
             }
 
             return null; // The control doesn't exist.

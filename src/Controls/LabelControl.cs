@@ -130,11 +130,11 @@ namespace Opsive.Shared.Editor.UIElements.Controls
         /// <param name="evt">The geomoetry change event.</param>
         private void OnGeometryChanged(GeometryChangedEvent evt)
         {
-            // Runs on every geometry change, so the parent search below is done once and its
-            // result cached; the cache is never cleared, even if the row is moved.
+            // Runs on every geometry change, so the parent search below is skipped once both
+            // elements are cached; the cache is never cleared, even if the row is moved.
             if (m_WidthAdjustment == WidthAdjustment.UnityDefault) {
                 // The desired label width is calculated based on the location of the inspector element.
-                if (m_CachedContextWidthElement == null) {
+                if (m_CachedContextWidthElement == null || m_CachedInspectorElement == null) {
                     // Walks up until the main container is found. The Inspector element and
                     // settings panel are recorded on the way, and a nearer match is replaced by a
                     // farther one.

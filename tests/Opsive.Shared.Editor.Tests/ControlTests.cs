@@ -48,6 +48,7 @@ namespace Opsive.Shared.Editor.Tests
         public LayerMask Layers;
         public Settings Asset;
         public IShape Shape;
+        public object Anything;
         public UnityEvent OnUse = new UnityEvent();
         public Guid Id = Guid.Empty;
         [LabelOverride("Renamed")] public int Overridden;
@@ -205,6 +206,7 @@ namespace Opsive.Shared.Editor.Tests
             Assert.Same(asset, m_Target.Asset);
             Assert.Equal(5, m_Target.Layers.value);
             Assert.Equal(typeof(IShape), Control<ObjectField>("Shape").objectType);
+            Assert.Contains(All<Foldout>(m_Root), f => f.text == "Anything");
             Assert.NotNull(m_Root.Q<IMGUIContainer>());
             Assert.Equal(Guid.Empty.ToString(), Control<TextField>("Id").value);
 

@@ -133,6 +133,10 @@ namespace Opsive.Shared.Editor.Tests
             Assert.Contains("index: Int32", details);
             Key(SearchInput(window), KeyCode.Return);
             Assert.Equal(typeof(KindSource).GetMethod("First"), Assert.Single(m_Picked));
+
+            // Folders sorted before the load keep their own child counts when the load sorts again.
+            var tree = Open(FilterWindow.FilterType.Class, new[] { typeof(IShape), typeof(IKindSource) }).Tree;
+            Assert.All(tree, e => Assert.Equal(tree.Count(c => c.ParentIndex == e.Index), e.ChildCount));
         }
 
         [Fact]

@@ -50,6 +50,7 @@ namespace Opsive.Shared.Editor.Tests
         public List<Node> Nodes = new List<Node> { new Node { Value = 1 } };
         public int[] Numbers = { 4, 5 };
         public List<Settings> Assets = new List<Settings>();
+        public List<IShape> Shapes = new List<IShape> { null };
         public Node Root;
     }
 
@@ -273,6 +274,10 @@ namespace Opsive.Shared.Editor.Tests
             All<Foldout>(nodesFoldout).First(f => f.text == "Element 1").Q<IntegerField>().value = 9;
             Assert.Equal(9, collections.Nodes[1].Value);
             Assert.Equal(1, collections.Nodes[0].Value);
+
+            // A null last element leaves the new slots null.
+            All<Foldout>(container).First(f => f.text == "Shapes").Q<IntegerField>().value = 2;
+            Assert.Equal(new IShape[] { null, null }, collections.Shapes);
         }
 
         [Fact]
@@ -372,6 +377,14 @@ namespace Opsive.Shared.Editor.Tests
             Frames();
 
             Assert.Equal(120, row.Label.style.width.value.value, 3);
+
+            // In the main container with no Inspector element the width follows each resize.
+            parent.AddToClassList("unity-inspector-main-container");
+            parent.style.width = 250;
+            Frames();
+            parent.style.width = 200;
+            Frames();
+            Assert.Equal(80, row.Label.style.width.value.value, 3);
         }
 
         [Fact]

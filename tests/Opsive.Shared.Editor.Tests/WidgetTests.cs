@@ -231,7 +231,7 @@ namespace Opsive.Shared.Editor.Tests
             Assert.Equal(typeof(int), CollectionType.GetSingularCollectionType(typeof(int[])));
             Assert.Equal(typeof(string), CollectionType.GetSingularCollectionType(new List<string>()));
             Assert.Equal(typeof(int), CollectionType.GetSingularCollectionType(typeof(int)));
-            Assert.Null(CollectionType.GetSingularCollectionType(5));
+            Assert.Equal(typeof(int), CollectionType.GetSingularCollectionType(5));
         }
     }
 }
