@@ -69,8 +69,7 @@ namespace Opsive.Shared.Editor.UIElements.Controls
 
             // A foldout carries its own caption, so the label text and tooltip go onto the foldout
             // and no separate Label is created; m_Label stays null in this branch.
-            if (control != null && control is Foldout) {
-                var foldout = control as Foldout;
+            if (control is Foldout foldout) {
                 foldout.text = label;
                 foldout.tooltip = tooltip;
                 control.style.flexGrow = 1f;
@@ -106,9 +105,6 @@ namespace Opsive.Shared.Editor.UIElements.Controls
                 AddToClassList("flex-grow");
     
                 if (m_WidthAdjustment != WidthAdjustment.None) {
-                    style.flexShrink = 1f;
-                    m_Label.style.flexGrow = 0f;
-                    m_Label.style.overflow = Overflow.Hidden;
                     style.flexShrink = 1f;
                     m_Label.style.flexGrow = 0f;
                     m_Label.style.overflow = Overflow.Hidden;
@@ -180,13 +176,13 @@ namespace Opsive.Shared.Editor.UIElements.Controls
                 }
 
                 // The width should change based on where the control is positioned relative to the Inspector parent.
-                float extraPaddingRatio = c_LabelExtraPadding;
+                float extraPadding = c_LabelExtraPadding;
                 // Horizontal offset of this row inside the Inspector content area; deeper nesting
                 // gives a larger offset and so a narrower label.
                 var relativeX = this.worldBound.x - this.m_CachedInspectorElement.worldBound.x - this.m_CachedInspectorElement.resolvedStyle.paddingLeft;
-                extraPaddingRatio += relativeX;
+                extraPadding += relativeX;
 
-                extraPaddingRatio += this.resolvedStyle.paddingLeft;
+                extraPadding += this.resolvedStyle.paddingLeft;
                 var minWidth = c_LabelBaseMinWidth - relativeX - this.resolvedStyle.paddingLeft;
 
                 // There can be some additional padding on the Inspector element.
@@ -194,7 +190,7 @@ namespace Opsive.Shared.Editor.UIElements.Controls
                 m_Label.style.minWidth = Mathf.Max(minWidth, 0);
                 // For example, a container width of 400 gives (400 + 1) * 0.45 = 180.45. With a
                 // zero offset and zero padding, 37 is subtracted, giving about 143.45.
-                var desiredLabelWidth = (containerElement.resolvedStyle.width + c_LabelExtraContextWidth) * c_LabelWidthRatio - extraPaddingRatio;
+                var desiredLabelWidth = (containerElement.resolvedStyle.width + c_LabelExtraContextWidth) * c_LabelWidthRatio - extraPadding;
                 // The width is written only when it actually changes, because writing it triggers
                 // another geometry change and could otherwise loop.
                 if (Mathf.Abs(m_Label.resolvedStyle.width - desiredLabelWidth) > 0.001f) { // Fuzzy 0.
