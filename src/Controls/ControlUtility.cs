@@ -54,13 +54,13 @@ namespace Opsive.Shared.Editor.UIElements.Controls
             }
 
             var attributes = new List<Attribute>();
-            foreach (var h in field.GetCustomAttributes()) {
-                attributes.Add(h);
+            foreach (var attribute in field.GetCustomAttributes()) {
+                attributes.Add(attribute);
             }
             // Attributes on the field's declared type are gathered as well, so a control can come
             // from the type as well as the field.
-            foreach (var h in field.FieldType.GetCustomAttributes()) {
-                attributes.Add(h);
+            foreach (var attribute in field.FieldType.GetCustomAttributes()) {
+                attributes.Add(attribute);
             }
 
             if (attributes != null) {
@@ -121,7 +121,7 @@ namespace Opsive.Shared.Editor.UIElements.Controls
             // If the object isn't null and implements a generic type then the generic control can be used.
             if (currentType.IsInterface) {
                 // Any interface with no registered control falls back to InterfaceControl.
-                return Activator.CreateInstance(typeof(InterfaceControl)) as TypeControlBase;
+                return new InterfaceControl();
             }
             // The original type is tested, not the last one that the walk reached.
             if (currentType.IsGenericType && searchGenericType) {
@@ -207,12 +207,12 @@ namespace Opsive.Shared.Editor.UIElements.Controls
         {
             // Returns null when the member is missing or isn't enumerable.
             if (!(GetValue(source, name) is System.Collections.IEnumerable enumerable)) { return null; }
-            var enm = enumerable.GetEnumerator();
+            var enumerator = enumerable.GetEnumerator();
             // Move next to get the index-th element
             for (int i = 0; i <= index; i++) {
-                if (!enm.MoveNext()) return null;
+                if (!enumerator.MoveNext()) return null;
             }
-            return enm.Current;
+            return enumerator.Current;
         }
 
         /// <summary>

@@ -81,14 +81,14 @@ namespace Opsive.Shared.Editor.UIElements.Controls.Types
                         if (!input.OnChangeEvent(newValue)) {
                             intField.SetValueWithoutNotify(c.previousValue);
                         } else {
-                            intField.SetValueWithoutNotify((int)newValue);
+                            intField.SetValueWithoutNotify(newValue);
                         }
                     } else if (input.Type == typeof(short)) {
                         var newValue = Convert.ToInt16(Mathf.Clamp(c.newValue, short.MinValue, short.MaxValue));
                         if (!input.OnChangeEvent(newValue)) {
                             intField.SetValueWithoutNotify(c.previousValue);
                         } else {
-                            intField.SetValueWithoutNotify((int)newValue);
+                            intField.SetValueWithoutNotify(newValue);
                         }
                     } else {
                         // Only ushort reaches this branch, so input is clamped to 0 to 65535.
@@ -96,7 +96,7 @@ namespace Opsive.Shared.Editor.UIElements.Controls.Types
                         if (!input.OnChangeEvent(newValue)) {
                             intField.SetValueWithoutNotify(c.previousValue);
                         } else {
-                            intField.SetValueWithoutNotify((int)newValue);
+                            intField.SetValueWithoutNotify(newValue);
                         }
                     }
                     // Stopping propagation keeps parent controls from handling this edit a second

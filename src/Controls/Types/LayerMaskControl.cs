@@ -47,7 +47,7 @@ namespace Opsive.Shared.Editor.UIElements.Controls.Types
                 if (!input.OnChangeEvent((LayerMask)evt.newValue)) {
                     // A rejected mask is reverted silently so the change callback is not called
                     // again.
-                    layerMaskField.SetValueWithoutNotify((LayerMask)evt.previousValue);
+                    layerMaskField.SetValueWithoutNotify(evt.previousValue);
                 }
                 evt.StopPropagation();
             });
