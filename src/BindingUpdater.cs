@@ -189,9 +189,9 @@ namespace Opsive.Shared.Editor.UIElements
 
                 // Sometimes CreateDelegate fails so try to fix the issue. If the issue still persists then it will throw an exception.
                 var type = typeof(Func<,>).MakeGenericType(target.GetType(), field.FieldType);
-                Delegate miDel;
+                Delegate getterDelegate;
                 try {
-                    miDel = getterMethod.CreateDelegate(type);
+                    getterDelegate = getterMethod.CreateDelegate(type);
                 } catch (Exception) {
                     // The fallback rebuilds the method once more, reading the field value as the
                     // first attempt does.
@@ -204,14 +204,14 @@ namespace Opsive.Shared.Editor.UIElements
                         generator.Emit(OpCodes.Ldfld, field);
                     }
                     generator.Emit(OpCodes.Ret);
-                    miDel = getterMethod.CreateDelegate(type);
+                    getterDelegate = getterMethod.CreateDelegate(type);
                 }
 
                 // CastFunction is found by name through reflection; renaming it would make this
                 // return null and throw below.
-                var getMethod = typeof(Binding).GetMethod("CastFunction", BindingFlags.Static | BindingFlags.NonPublic);
-                getMethod = getMethod.MakeGenericMethod(target.GetType(), field.FieldType);
-                getter = (Func<object, object>)getMethod.Invoke(null, new object[] { miDel });
+                var castMethod = typeof(Binding).GetMethod("CastFunction", BindingFlags.Static | BindingFlags.NonPublic);
+                castMethod = castMethod.MakeGenericMethod(target.GetType(), field.FieldType);
+                getter = (Func<object, object>)castMethod.Invoke(null, new object[] { getterDelegate });
                 s_FieldFunctionMap.Add(GetHash(field, target), getter);
                 return getter;
             }
@@ -239,12 +239,12 @@ namespace Opsive.Shared.Editor.UIElements
             /// <returns>The Func delegate.</returns>
             private static Func<object, object> CastFunction<S, T>(Delegate d)
             {
-                var action = (Func<S, T>)d;
+                var function = (Func<S, T>)d;
                 return new Func<object, object>(obj =>
                 {
                     // The cast to S throws if a target of another type reaches a cached getter
                     // through a hash collision.
-                    return action((S)obj);
+                    return function((S)obj);
                 });
             }
 

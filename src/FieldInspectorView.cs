@@ -132,7 +132,7 @@ namespace Opsive.Shared.Editor.UIElements
             var fieldFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             // One SerializedObject is shared by every top-level field lookup. When a
             // serializedProperty is given, lookups go through it instead.
-            var serializeObject = unityObject != null ? new SerializedObject(unityObject) : null;
+            var serializedObject = unityObject != null ? new SerializedObject(unityObject) : null;
 
             // Walks from the most basic type to the most derived, so base class fields are drawn
             // above subclass fields.
@@ -156,7 +156,7 @@ namespace Opsive.Shared.Editor.UIElements
                     }
 
                     // Draw the field.
-                    var property = serializedProperty == null ? serializeObject?.FindProperty(field.Name) : serializedProperty.FindPropertyRelative(field.Name);
+                    var property = serializedProperty == null ? serializedObject?.FindProperty(field.Name) : serializedProperty.FindPropertyRelative(field.Name);
                     AddField(unityObject, target, field, property, onAddElement, onChangeEvent, onValidateChange, container, searchBaseTypes, onResizeEvent, widthAdjustment, ignoredFieldNames, userData);
                 }
             }
@@ -623,24 +623,24 @@ namespace Opsive.Shared.Editor.UIElements
             // Tracks the last index that exists in the old list. Once the new size passes the old
             // count, it stays at the last existing element, and that element is used as the
             // template for the new slots.
-            var firstElementIndex = -1;
+            var templateIndex = -1;
             for (int i = 0; i < newSize; ++i) {
                 if (i < list.Count) {
-                    firstElementIndex = i;
+                    templateIndex = i;
                 }
                 // An empty source list leaves the new array at its defaults (null for reference
                 // types) because there is no template to copy.
-                if (firstElementIndex == -1) {
+                if (templateIndex == -1) {
                     break;
                 }
                 // The new element might not be null if the collection is a string.
-                var newElement = list[firstElementIndex];
+                var newElement = list[templateIndex];
                 // New slots get a fresh instance of the template's runtime type, so subclasses are
                 // preserved. Unity objects and strings are shared by reference instead, and a null
                 // template leaves the new slots null. For example, growing [a, b] to 4 adds two
                 // new instances of b's type.
                 if (i >= list.Count && newElement != null && !typeof(Object).IsAssignableFrom(elementType) && !typeof(string).IsAssignableFrom(elementType)) {
-                    newElement = Activator.CreateInstance(list[firstElementIndex].GetType(), true);
+                    newElement = Activator.CreateInstance(newElement.GetType(), true);
                 }
                 newArray.SetValue(newElement, i);
             }
@@ -680,10 +680,10 @@ namespace Opsive.Shared.Editor.UIElements
                 return;
             }
             // If the field has been already declared it shouldn't be declared again else it is possible to infinitely draw the same field.
-            var name = Serialization.StringHash(input.FieldType.FullName) + Serialization.StringHash(input.Label);
+            var drawnObjectKey = Serialization.StringHash(input.FieldType.FullName) + Serialization.StringHash(input.Label);
             // The same type and label is already being drawn further up this path, so drawing it
             // again would recurse without end.
-            if (s_DrawnObjects.Contains(name)) {
+            if (s_DrawnObjects.Contains(drawnObjectKey)) {
                 return;
             }
             // A new instance should be created if the field doesn't exist.
@@ -705,11 +705,11 @@ namespace Opsive.Shared.Editor.UIElements
             input.OnAddElement(foldout, input.Field);
 
             // Draw each member of the class.
-            s_DrawnObjects.Add(name);
+            s_DrawnObjects.Add(drawnObjectKey);
             // Nested members are always filtered by public or serialized visibility, whatever
             // visibility the caller used.
             AddFields(input.UnityObject, input.Value, MemberVisibility.Public, foldout, input.OnChangeEvent, input.SerializedProperty, input.OnValidateChange, input.SearchBaseTypes, input.OnResizeEvent, input.WidthAdjustment, input.IgnoredFieldNames, input.UserData);
-            s_DrawnObjects.Remove(name);
+            s_DrawnObjects.Remove(drawnObjectKey);
         }
 
         /// <summary>

@@ -653,7 +653,7 @@ namespace Opsive.Shared.Editor.UIElements
             /// This maps a row's bound index to its currently realised element, because ListView
             /// recycles visual elements and only some rows exist at any moment.
             /// </summary>
-            private Dictionary<int, VisualElement> m_IndexByElement = new Dictionary<int, VisualElement>();
+            private Dictionary<int, VisualElement> m_ElementByIndex = new Dictionary<int, VisualElement>();
             private List<FilterWindowProvider.Element> m_Elements = new List<FilterWindowProvider.Element>();
 
             // Details panel for method signatures and type descriptions.
@@ -927,13 +927,13 @@ namespace Opsive.Shared.Editor.UIElements
                 if (index >= m_Elements.Count || index < 0) { return; }
 
                 // Remove the focus styling from the previous element.
-                m_IndexByElement.Clear();
+                m_ElementByIndex.Clear();
                 m_ListView.Query<FilterElement>().ForEach((element) =>
                 {
-                    m_IndexByElement.Add(element.Index, element);
+                    m_ElementByIndex.Add(element.Index, element);
                 });
 
-                if (m_IndexByElement.TryGetValue(m_FocusIndex, out var element)) {
+                if (m_ElementByIndex.TryGetValue(m_FocusIndex, out var element)) {
                     element.RemoveFromClassList(m_FilterWindow.m_ItemFocusClassName);
                 }
 
@@ -946,7 +946,7 @@ namespace Opsive.Shared.Editor.UIElements
                 }
 
                 // Add the focused styling.
-                if (m_IndexByElement.TryGetValue(m_FocusIndex, out element)) {
+                if (m_ElementByIndex.TryGetValue(m_FocusIndex, out element)) {
                     element.AddToClassList(m_FilterWindow.m_ItemFocusClassName);
                 }
 
@@ -968,7 +968,7 @@ namespace Opsive.Shared.Editor.UIElements
 
             private class FilterElement : VisualElement
             {
-                private const string c_ForwardNagivationIconGUID = "0def137655ef57944bd792b426f9d2ae";
+                private const string c_ForwardNavigationIconGUID = "0def137655ef57944bd792b426f9d2ae";
                 private const string c_SelectedIconGUID = "5c59defb0523abf4b988bfbc0708d514";
                 
                 public int Index => m_Index;
@@ -1059,14 +1059,14 @@ namespace Opsive.Shared.Editor.UIElements
                     m_Icon.image = UnitIcons.GetIcon(elements[index].ActionObject);
                     // The right icon marks the current value or the "(none)" entry; it is a check
                     // for a value and a forward arrow for a category.
-                    var noSelection = elements[index].ActionObject == null && elements[index].FullName == NullElementName ||
+                    var showRightIcon = elements[index].ActionObject == null && elements[index].FullName == NullElementName ||
                                     m_ListViewContainer.m_FilterWindow.m_SingularSelectedObject == elements[index].ActionObject;
-                    m_RightContainer.style.display = noSelection ? DisplayStyle.Flex : DisplayStyle.None;
-                    if (noSelection) {
+                    m_RightContainer.style.display = showRightIcon ? DisplayStyle.Flex : DisplayStyle.None;
+                    if (showRightIcon) {
                         if (elements[index].FullName == NullElementName) {
                             m_RightIcon.image = EditorUtility.LoadAsset<Texture>(c_SelectedIconGUID);
                         } else {
-                            m_RightIcon.image = EditorUtility.LoadAsset<Texture>(elements[index].ActionObject == null ? c_ForwardNagivationIconGUID : c_SelectedIconGUID);
+                            m_RightIcon.image = EditorUtility.LoadAsset<Texture>(elements[index].ActionObject == null ? c_ForwardNavigationIconGUID : c_SelectedIconGUID);
                         }
                     }
 

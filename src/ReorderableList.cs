@@ -316,8 +316,8 @@ namespace Opsive.Shared.Editor.UIElements
         /// <summary>
         /// The user has scrolled through the list so refresh the item.
         /// </summary>
-        /// <param name="evt">The offset of the scroll.</param>
-        private void OnScroll(float evt)
+        /// <param name="offset">The offset of the scroll.</param>
+        private void OnScroll(float offset)
         {
             Refresh();
         }
@@ -401,14 +401,14 @@ namespace Opsive.Shared.Editor.UIElements
             m_TopIndex = 0;
             if (showScrollBar) {
                 for (int i = 0; i < m_ItemsSource.Count; ++i) {
-                    var listItemHeight = topOffset;
+                    var listItemTop = topOffset;
                     topOffset += m_OnGetHeight(i);
                     // The first row whose bottom edge reaches scrollHeight becomes the top row,
                     // and top is its start. In the example the bottoms are 18, 36 and 54, so index
                     // 2 is chosen with top 36.
                     if (topOffset >= scrollHeight) {
                         m_TopIndex = i;
-                        top = listItemHeight;
+                        top = listItemTop;
                         break;
                     }
                 }

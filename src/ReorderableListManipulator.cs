@@ -34,14 +34,14 @@ namespace Opsive.Shared.Editor.UIElements
         /// <summary>
         /// Initializes the handle.
         /// </summary>
-        /// <param name="reordarableList">The target ReoderableList.</param>
+        /// <param name="reorderableList">The target ReorderableList.</param>
         /// <param name="listItem">The target ListItem.</param>
-        public ReorderableListManipulator(ReorderableList reordarableList, ReorderableList.ListItem listItem)
+        public ReorderableListManipulator(ReorderableList reorderableList, ReorderableList.ListItem listItem)
         {
             // Only a left click starts a drag; CanStartManipulation and CanStopManipulation check
             // against this filter.
             activators.Add(new ManipulatorActivationFilter { button = MouseButton.LeftMouse });
-            m_ReorderableList = reordarableList;
+            m_ReorderableList = reorderableList;
             m_ListItem = listItem;
         }
 
@@ -143,13 +143,13 @@ namespace Opsive.Shared.Editor.UIElements
 
             // The offset actually applied this move, after clamping, is read before the new top
             // overwrites the old one.
-            var evtY = newTopPos - m_ListItem.style.top.value.value;
+            var mouseDelta = newTopPos - m_ListItem.style.top.value.value;
 
             m_ListItem.style.top = newTopPos;
 
             var hoverIndex = GetHoverIndex();
 
-            m_ReorderableList.ReorderCallbacks.InvokeOnMouseMove(evtY, m_ActiveItemIndex, hoverIndex);
+            m_ReorderableList.ReorderCallbacks.InvokeOnMouseMove(mouseDelta, m_ActiveItemIndex, hoverIndex);
 
             // The overflowing hover index is passed so a drop past the last item can be validated;
             // reordering is allowed by default when no canReorder is supplied.
