@@ -1085,7 +1085,7 @@ namespace Opsive.Shared.Editor.UIElements
                 private void OnMouseDown(MouseDownEvent evt)
                 {
                     // Only the left button selects.
-                    if (evt.button != 0) { return; }
+                    if (evt.button != (int)MouseButton.LeftMouse) { return; }
 
                     if (m_ListViewContainer.m_OnElementSelection != null) {
                         m_ListViewContainer.m_OnElementSelection(m_ListViewContainer.m_Elements[m_Index]);

@@ -44,7 +44,7 @@ namespace Opsive.Shared.Editor.UIElements
             var list = new List<string>();
             // The single choice is the label shown, and base(choices, 0) selects it.
             if (selectedObject == null) {
-                list.Add("(none)");
+                list.Add(FilterWindow.NullElementName);
             } else {
                 list.Add(selectedObject is Type ? UnitOptions.GetName(selectedObject as Type) : UnitOptions.GetName(selectedObject.GetType()));
             }
@@ -113,7 +113,7 @@ namespace Opsive.Shared.Editor.UIElements
         {
             var choices = new List<string>();
             // A Type shows its own name; any other object shows its runtime type's name.
-            var selectedValue = selectedObject == null ? "(none)" : UnitOptions.GetName(selectedObject is Type ? selectedObject as Type : selectedObject.GetType());
+            var selectedValue = selectedObject == null ? FilterWindow.NullElementName : UnitOptions.GetName(selectedObject is Type ? selectedObject as Type : selectedObject.GetType());
             choices.Add(selectedValue);
 
             // The choices are replaced before value is set so the new label is one of them.

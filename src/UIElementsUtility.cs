@@ -126,8 +126,7 @@ namespace Opsive.Shared.Editor.UIElements
             // the fallback, so only one of the two is ever set.
             var visibilityProperty = typeof(ScrollView).GetProperty("verticalScrollerVisibility", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
             if (visibilityProperty != null) {
-                // ScrollerVisibility.AlwaysVisible or ScrollerVisibility.Hidden.
-                visibilityProperty.GetSetMethod(true).Invoke(scrollView, new object[] { show ? 1 : 2 });
+                visibilityProperty.GetSetMethod(true).Invoke(scrollView, new object[] { show ? ScrollerVisibility.AlwaysVisible : ScrollerVisibility.Hidden });
                 return;
             }
 
@@ -176,8 +175,7 @@ namespace Opsive.Shared.Editor.UIElements
         /// <returns>The PropertyField element.</returns>
         public static PropertyField GetPropertyField(SerializedProperty property, FieldInfo field = null)
         {
-            PropertyField propertyField;
-            propertyField = new PropertyField(property) {
+            var propertyField = new PropertyField(property) {
                 name = property.displayName,
             };
             if (field == null) {
