@@ -21,14 +21,14 @@ namespace Opsive.Shared.Editor.UIElements
         /// Only one window is kept open at a time; ShowWindow focuses this instance instead of
         /// creating another, and OnDestroy clears it.
         /// </summary>
-        private static UnitOptionsWindow m_Instance;
+        private static UnitOptionsWindow s_Instance;
         /// <summary>
         /// Tab order matters: index 0 is the assemblies tab and index 1 the types tab, matching the
         /// toolbar callback and DisplayHeader indexes.
         /// </summary>
-        private static string[] m_TabNames = new string[] { "Assemblies", "Types" };
+        private static string[] s_TabNames = new string[] { "Assemblies", "Types" };
         /// <summary>
-        /// Indexed by tab, so it must hold one entry per name in m_TabNames.
+        /// Indexed by tab, so it must hold one entry per name in s_TabNames.
         /// </summary>
         public static string[] m_TabDescriptions = new string[] { "Select the assemblies that should be searched for any available types. Generally assemblies only need to be added for a third party DLL.",
                                                                   "Specify the types that should appear when specifying variables. MonoBehaviours will always be visible."};
@@ -53,16 +53,16 @@ namespace Opsive.Shared.Editor.UIElements
         private AssemblyComparer m_AssemblyComparer = new AssemblyComparer();
         private TypeComparer m_TypeComparer = new TypeComparer();
 
-        [MenuItem("Tools/Opsive/Unit Options", false, 100)]
         /// <summary>
         /// Shows the window.
         /// </summary>
+        [MenuItem("Tools/Opsive/Unit Options", false, 100)]
         public static void ShowWindow()
         {
             // Reopening from the menu reuses the existing window, so two windows can't edit the
             // same options at once.
-            if (m_Instance != null) {
-                m_Instance.Focus();
+            if (s_Instance != null) {
+                s_Instance.Focus();
                 return;
             }
             var window = CreateInstance<UnitOptionsWindow>();
@@ -78,7 +78,7 @@ namespace Opsive.Shared.Editor.UIElements
         private void OnEnable()
         {
             // Set before any UI is built so ShowWindow sees this window as soon as it is enabled.
-            m_Instance = this;
+            s_Instance = this;
 
             // Add the StyleSheet first so everything else is added in the correct order.
             rootVisualElement.styleSheets.Add(EditorUtility.LoadAsset<StyleSheet>("e70f56fae2d84394b861a2013cb384d0"));
@@ -93,7 +93,7 @@ namespace Opsive.Shared.Editor.UIElements
             title.AddToClassList("header-text");
             titleContainer.Add(title);
             // Add the tab toolbar after all of the other UI elements have been initialized.
-            var tabToolbar = new TabToolbar(m_TabNames, 0, (int selected) =>
+            var tabToolbar = new TabToolbar(s_TabNames, 0, (int selected) =>
             {
                 // Index 0 is assemblies and anything else is types, so a third tab would need its
                 // own branch.
@@ -158,8 +158,8 @@ namespace Opsive.Shared.Editor.UIElements
                             // that look alike can end up in a different order than expected.
                             assemblyLabel.text = m_AvailableAssemblies[index].GetName().Name;
                         },
-                        null, // Height.
-                        null, // Reordered.
+                        null, // Header.
+                        null, // Selection.
                         () =>
                         {
                             // Allow the user to add any of the remaining assemblies.
@@ -216,7 +216,7 @@ namespace Opsive.Shared.Editor.UIElements
                             assemblyReorderableList.Refresh(m_AvailableAssemblies);
                             m_RefreshAssetDatabase = true;
                         },
-                        null); // Displace Chnaged.
+                        null); // Reorder.
             m_Content.Add(assemblyReorderableList);
         }
 
@@ -251,8 +251,8 @@ namespace Opsive.Shared.Editor.UIElements
                             // is at that index.
                             typeElement.BindToType(m_AvailableTypes[index]);
                         },
-                        null, // Height.
-                        null, // Reordered.
+                        null, // Header.
+                        null, // Selection.
                         () =>
                         {
                             // Open the FilterWindow to add a new type.
@@ -284,7 +284,7 @@ namespace Opsive.Shared.Editor.UIElements
                             typeReorderableList.Refresh(m_AvailableTypes);
                             m_RefreshAssetDatabase = true;
                         },
-                        null); // Displace Chnaged.
+                        null); // Reorder.
             m_Content.Add(typeReorderableList);
         }
 
@@ -375,7 +375,7 @@ namespace Opsive.Shared.Editor.UIElements
             }
             // Cleared so the next ShowWindow call creates a new window instead of focusing a
             // destroyed one.
-            m_Instance = null;
+            s_Instance = null;
         }
 
         private class TypeElement : VisualElement
