@@ -408,7 +408,7 @@ namespace Opsive.Shared.Editor.UIElements
         private Element[] GetTreeInternal(Type[] baseTypes, FilterWindow.FilterType filterType, UnityEngine.Object propertiesObject, string title, Action<Thread> onThreadStart, Func<Type, bool> onValidateType)
         {
             // Return the tree immediately if it is cached.
-            if (m_CachedTrees.TryGetValue((title + baseTypes[0]).ToString() + baseTypes.Length.ToString() + (propertiesObject != null ? propertiesObject.GetHashCode() : 0), out Element[] cachedTree)) {
+            if (m_CachedTrees.TryGetValue(title + baseTypes[0] + baseTypes.Length + (propertiesObject != null ? propertiesObject.GetHashCode() : 0), out Element[] cachedTree)) {
                 // The key joins the title, the first base type, the base type count and the
                 // properties object's hash, or 0 without one, so baseTypes must hold at least one
                 // entry. A null thread tells the caller that nothing is loading.
@@ -499,7 +499,7 @@ namespace Opsive.Shared.Editor.UIElements
                     if (category != null && !string.IsNullOrEmpty(category.Name)) {
                         // Empty tokens are skipped, so "A//B" gives the same folders as "A/B".
                         var categoryTokens = category.Name.Split(c_PathSeperatorChar);
-                        var categoryName = (baseNames[baseTypeIndex]);
+                        var categoryName = baseNames[baseTypeIndex];
                         for (int j = 0; j < categoryTokens.Length; ++j) {
                             if (string.IsNullOrEmpty(categoryTokens[j])) {
                                 continue;
@@ -576,7 +576,7 @@ namespace Opsive.Shared.Editor.UIElements
             if (filterType != FilterWindow.FilterType.PropertiesObject || !(propertiesObject is GameObject)) {
                 // Cached before the thread starts, so a repeat call gets at least this first part
                 // of the tree.
-                m_CachedTrees.TryAdd((title + baseTypes[0]).ToString() + baseTypes.Length.ToString() + (propertiesObject != null ? propertiesObject.GetHashCode() : 0), tree);
+                m_CachedTrees.TryAdd(title + baseTypes[0] + baseTypes.Length + (propertiesObject != null ? propertiesObject.GetHashCode() : 0), tree);
             }
 
             Thread reflectionThread = null;
@@ -589,7 +589,7 @@ namespace Opsive.Shared.Editor.UIElements
                 {
                     try {
                         SortTree(completedTreeList);
-                        m_CachedTrees[(title + baseTypes[0]).ToString() + baseTypes.Length.ToString() + (propertiesObject != null ? propertiesObject.GetHashCode() : 0)] = completedTreeList.ToArray();
+                        m_CachedTrees[title + baseTypes[0] + baseTypes.Length + (propertiesObject != null ? propertiesObject.GetHashCode() : 0)] = completedTreeList.ToArray();
                     } catch (Exception) { } // The thread could throw an exception if the window is closed immediately after it is opened.
                 });
                 reflectionThread = new Thread(reflectionLoader.FindReflectionElements);

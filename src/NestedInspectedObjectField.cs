@@ -5,7 +5,7 @@ using UnityEngine.UIElements;
 namespace Opsive.Shared.Editor.UIElements
 {
     /// <summary>
-    /// Builds a <see cref="VisualElement"/> which contains an <see cref="ObjectField"/> that will contain <see cref="NestedScriptableObjectInspector{T}"/>s.
+    /// Builds a <see cref="VisualElement"/> which contains an <see cref="ObjectField"/> that will contain <see cref="NestedScriptableObjectInspector{To,Ti}"/>s.
     /// </summary>
     public class NestedInspectedObjectField<To, Ti> : VisualElement where To : ScriptableObject where Ti : UIElementsInspector
     {
