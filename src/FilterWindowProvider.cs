@@ -622,7 +622,7 @@ namespace Opsive.Shared.Editor.UIElements
                 return;
             }
 
-            var element = prefix;
+            var path = prefix;
             for (int i = 0; i < names.Length; ++i) {
                 // Empty parts are skipped, so a leading separator adds no empty folder:
                 // "/.Codebase" split on '/' adds only "/.Codebase".
@@ -631,14 +631,14 @@ namespace Opsive.Shared.Editor.UIElements
                 }
 
                 if (i > 0) {
-                    element += c_PathSeperatorChar;
+                    path += c_PathSeperatorChar;
                 }
-                element += names[i];
-                if (!existingNames.Contains(element)) {
+                path += names[i];
+                if (!existingNames.Contains(path)) {
                     // Each intermediate path gets its own folder. "A.B.C" with prefix "Codebase/"
                     // adds "Codebase/A", "Codebase/A/B" and "Codebase/A/B/C".
-                    treeList.Add(new Element(element, null, order, isNamespace));
-                    existingNames.Add(element);
+                    treeList.Add(new Element(path, null, order, isNamespace));
+                    existingNames.Add(path);
                 }
             }
         }
